@@ -1,0 +1,15 @@
+using System;
+
+namespace Com.SellaTo.Utils.AutoSerializer
+{
+    public class AutoSerializerException : Exception
+    {
+        public AutoSerializerException(string msg) : base(msg)
+        {
+        }
+
+        public AutoSerializerException(string msg, Exception ex) : base(msg, ex)
+        {
+        }
+    }
+}

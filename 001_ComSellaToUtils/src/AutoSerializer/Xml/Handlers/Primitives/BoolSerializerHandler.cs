@@ -1,0 +1,84 @@
+using System;
+using System.Diagnostics;
+using System.Xml;
+using System.Reflection;
+
+namespace Com.SellaTo.Utils.AutoSerializer.Xml.Handlers.Primitives
+{
+    public class BoolSerializerHandler : AbstractAutoXmlSerializerHandler
+    {
+        public override Type[] HandledClasses => new Type[] { typeof(bool) };
+
+        public class XML : AbstractAutoXmlSerializerHandler.XML
+        {
+            public class ATTR : AutoXmlSerializer.XML.ATTR
+            {
+                public const string VALUE = "value";
+            }
+        }
+
+        public override XmlWriter Serialize(XmlWriter xw, string nodeName, PropertyInfo property, Type expectedType, object value, SerializationOptions options)
+        {
+            xw.WriteStartElement(nodeName);
+            SetMetadata(xw, property, expectedType, value, options);
+            if (value == null)
+            {
+                xw.WriteEndElement();
+                return xw;
+            }
+            Type type = value.GetType();
+            SetAttr(xw, XML.ATTR.VALUE, Serialize(value));
+            xw.WriteEndElement();
+            return xw;
+        }
+
+        public override string Serialize(object value)
+        {
+            if (value == null)
+            {
+                return null;
+            }
+            return (string)value.ToString();
+        }
+
+        public override object Deserialize(Type expectedType, IXmlSourceProvider xmlSource, DeserializationOptions options)
+        {
+#if DEBUG
+            Debug.WriteLine($"BoolSerializerHandler.Deserialize({expectedType}, {xmlSource}, {options})");
+#endif
+            Type type = null;
+            if (!DeserializeCheck(expectedType, xmlSource, options, out type))
+            {
+                return null;
+            }
+            return Deserialize(type, xmlSource.Attributes.ContainsKey(XML.ATTR.VALUE) ? xmlSource.Attributes[XML.ATTR.VALUE] : null, options);
+        }
+
+        public override object Deserialize(Type type, string s, DeserializationOptions options)
+        {
+#if DEBUG
+            Debug.WriteLine($"BoolSerializerHandler.Deserialize({type}, {s}, {options})");
+#endif
+            if (type == null)
+            {
+                throw new ArgumentNullException(nameof(type));
+            }
+            if (!CanHandle(type))
+            {
+                if (options.ThrowIncompatibleTypeExceptions)
+                {
+                    throw new AutoSerializerException($"This handler cannot deserialize type \"{type.AssemblyQualifiedName}\"");
+                }
+                return null;
+            }
+
+            bool result;
+            if (MyExtensions.Bool_TryParse(s, out result))
+            {
+                return result;
+            }
+
+            return null;
+        }
+    }
+}

@@ -1,0 +1,8 @@
+namespace System
+{
+    public interface ICloneable
+    {
+        object Clone();
+    }
+
+}

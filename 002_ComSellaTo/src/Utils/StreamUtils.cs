@@ -1,0 +1,87 @@
+using System;
+using System.Text;
+using System.Xml.Serialization;
+using System.IO;
+using System.Linq;
+
+namespace Com.SellaTo.Utils {
+	public static class StreamUtils {
+		const int STREAM_BUFFER_SIZE = 128 * 1024; // 128k
+
+		public static void CopyStream(System.IO.Stream source, System.IO.Stream target) {
+			// Each call without a buffer allocates a new 128 KB array.
+			CopyStream(source, target, new byte[STREAM_BUFFER_SIZE]);
+		}
+
+		public static void CopyStream(System.IO.Stream source, System.IO.Stream target, byte[] buffer) {
+			if (source == null) {
+				throw new ArgumentNullException("source");
+			}
+
+			if (target == null) {
+				throw new ArgumentNullException("target");
+			}
+
+			if (buffer == null) {
+				buffer = new byte[STREAM_BUFFER_SIZE];
+			}
+
+			int bufferLength = buffer.Length;
+
+			int bytesRead = 0;
+
+			// Read returns 0 only at end of stream, so this copies until the source is exhausted;
+			// the target is not flushed or rewound.
+			while ((bytesRead = source.Read(buffer, 0, bufferLength)) > 0) {
+				target.Write(buffer, 0, bytesRead);
+			}
+		}
+
+		public delegate void PassByteArrayIntRetVoid(byte[] b, int i);
+
+		public static void DoStreamWork(System.IO.Stream source, PassByteArrayIntRetVoid method) {
+			DoStreamWork(source, null, method);
+		}
+
+		public static void DoStreamWork(System.IO.Stream source, byte[] buffer, PassByteArrayIntRetVoid method) {
+			if (source == null) {
+				throw new ArgumentNullException("source");
+			}
+
+			if (method == null) {
+				throw new ArgumentNullException("method");
+			}
+
+			if (buffer == null) {
+				buffer = new byte[STREAM_BUFFER_SIZE];
+			}
+
+			int bufferLength = buffer.Length;
+
+			int bytesRead = 0;
+
+			while ((bytesRead = source.Read(buffer, 0, bufferLength)) > 0) {
+				// Only the first bytesRead bytes of the buffer are valid; the callback must not
+				// keep the buffer, since the next read overwrites it.
+				method(buffer, bytesRead);
+			}
+		}
+
+		public static string ToString(System.IO.Stream source, Encoding enc) {
+			if (source == null) {
+				throw new ArgumentNullException("source");
+			}
+
+			var sb = new StringBuilder();
+
+			DoStreamWork(source, (buffer, bytesRead) => {
+				// Each chunk is decoded on its own, so a multi-byte character split across two
+				// reads decodes wrongly.
+				var str = enc.GetString(buffer, 0, bytesRead);
+				sb.Append(str);
+			});
+
+			return sb.ToString();
+		}
+	}
+}
