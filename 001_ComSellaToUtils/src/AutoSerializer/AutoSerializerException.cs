@@ -4,6 +4,10 @@ namespace Com.SellaTo.Utils.AutoSerializer
 {
     public class AutoSerializerException : Exception
     {
+        public AutoSerializerException() : base()
+        {
+        }
+
         public AutoSerializerException(string msg) : base(msg)
         {
         }

@@ -3,43 +3,43 @@ using System;
 namespace Com.SellaTo.Utils.AutoSerializer
 {
     static class MyExtensions { // So we can support WP7
-        public static bool Int_TryParse(string str, out int result)
+        public static bool Int_TryParse(this string str, out int result)
         {
             return Int32.TryParse(str, out result);
         }
-        public static bool Short_TryParse(string str, out short result)
+        public static bool Short_TryParse(this string str, out short result)
         {
             return Int16.TryParse(str, out result);
         }
-        public static bool Ushort_TryParse(string str, out ushort result)
+        public static bool Ushort_TryParse(this string str, out ushort result)
         {
             return UInt16.TryParse(str, out result);
         }
-        public static bool Long_TryParse(string str, out long result)
+        public static bool Long_TryParse(this string str, out long result)
         {
             return Int64.TryParse(str, out result);
         }
-        public static bool Byte_TryParse(string str, out byte result)
+        public static bool Byte_TryParse(this string str, out byte result)
         {
             return Byte.TryParse(str, out result);
         }
-        public static bool Sbyte_TryParse(string str, out sbyte result)
+        public static bool Sbyte_TryParse(this string str, out sbyte result)
         {
             return SByte.TryParse(str, out result);
         }
-        public static bool Char_TryParse(string str, out char result)
+        public static bool Char_TryParse(this string str, out char result)
         {
             return Char.TryParse(str, out result);
         }
-        public static bool Float_TryParse(string str, out float result)
+        public static bool Float_TryParse(this string str, out float result)
         {
             return Single.TryParse(str, out result);
         }
-        public static bool Double_TryParse(string str, out double result)
+        public static bool Double_TryParse(this string str, out double result)
         {
             return Double.TryParse(str, out result);
         }
-        public static bool Decimal_TryParse(string str, out decimal result)
+        public static bool Decimal_TryParse(this string str, out decimal result)
         {
             return Decimal.TryParse(str, out result);
         }

@@ -2,6 +2,7 @@ using System;
 using Com.SellaTo.Utils;
 using System.Xml.Serialization;
 
+#if WINDOWS_PHONE
 namespace System {
 	/// <summary>
 	/// Defined here so code marked [Serializable] compiles on this platform.
@@ -9,6 +10,7 @@ namespace System {
 	public class SerializableAttribute : Attribute {
 	}
 }
+#endif
 
 namespace Com.SellaTo.Utils {
 	public static class AppServiceLocator {

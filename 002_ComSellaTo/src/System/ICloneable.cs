@@ -1,3 +1,4 @@
+#if WINDOWS_PHONE
 namespace System
 {
     public interface ICloneable
@@ -6,3 +7,4 @@ namespace System
     }
 
 }
+#endif

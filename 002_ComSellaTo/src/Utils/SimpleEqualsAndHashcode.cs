@@ -1,4 +1,6 @@
 using System;
+using System.Collections;
+using System.Collections.Generic;
 using System.Reflection;
 
 namespace Com.SellaTo.Utils
@@ -57,6 +59,41 @@ namespace Com.SellaTo.Utils
             }
 
             idx++;
+        }
+
+        /// <summary>
+        /// Compares two member values: strings by Equals, sequences element by element and
+        /// KeyValuePairs by key and value; values of different runtime types never match.
+        /// </summary>
+        internal static bool _myequals(object obj1, object obj2)
+        {
+            if (object.ReferenceEquals(obj1, obj2))
+                return true;
+
+            if (obj1 == null || obj2 == null || !obj1.GetType().Equals(obj2.GetType()))
+                return false;
+
+            Type t1 = obj1.GetType();
+            if (obj1 is string)
+                return obj1.Equals(obj2);
+
+            if (obj1 is IEnumerable)
+            {
+                IEnumerator enum1 = ((IEnumerable)obj1).GetEnumerator();
+                IEnumerator enum2 = ((IEnumerable)obj2).GetEnumerator();
+                while (enum1.MoveNext())
+                {
+                    if (!enum2.MoveNext() || !_myequals(enum1.Current, enum2.Current))
+                        return false;
+                }
+                return !enum2.MoveNext();
+            }
+
+            if (t1.IsGenericType && t1.GetGenericTypeDefinition().Equals(typeof(KeyValuePair<,>)))
+                return _myequals(t1.GetProperty("Key").GetValue(obj1, null), t1.GetProperty("Key").GetValue(obj2, null))
+                    && _myequals(t1.GetProperty("Value").GetValue(obj1, null), t1.GetProperty("Value").GetValue(obj2, null));
+
+            return obj1.Equals(obj2);
         }
 
         /// <summary>

@@ -67,7 +67,7 @@ namespace Com.SellaTo.Utils {
 			}
 		}
 
-		public static string ToString(System.IO.Stream source, Encoding enc) {
+		public static string ToString(this System.IO.Stream source, Encoding enc) {
 			if (source == null) {
 				throw new ArgumentNullException("source");
 			}

@@ -173,7 +173,7 @@ namespace Com.SellaTo.Utils.AutoSerializer.Xml
 				expectedType = expectedType.GetGenericArguments()[0];
 			}
 			if (options.Mode != SerializationMode.None) {
-				if (options.Mode == SerializationMode.All
+				if (options.Mode == SerializationMode.Verbose
 					|| expectedType == null
 					|| expectedType.IsInterface
 					|| expectedType.IsAbstract
@@ -182,7 +182,7 @@ namespace Com.SellaTo.Utils.AutoSerializer.Xml
 					SetMetadataClassName(xw, valueType);
 				}
 			}
-			if (options.Mode != SerializationMode.None && options.Mode == SerializationMode.All
+			if (options.Mode != SerializationMode.None && options.Mode == SerializationMode.Verbose
 			) {
 				SetMetadataHandler(xw);
 			}

@@ -5,9 +5,6 @@ using System.Xml;
 using System.Xml.Linq;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Documents;
-using System.Windows.Ink;
-using System.Windows.Media.Animation;
 using System.Reflection;
 using System.IO;
 

@@ -4,6 +4,10 @@ using System.Xml;
 
 namespace Com.SellaTo.Utils.AutoSerializer.Xml
 {
+    /// <summary>
+    /// Uniform read view over an XML source; IsNull is nullable, so an absent null marker differs
+    /// from false.
+    /// </summary>
     public interface IXmlSourceProvider
     {
         Dictionary<string, string> Attributes { get; }

@@ -206,5 +206,10 @@ namespace Com.SellaTo.Pmvp.Utils {
 			FireClosing();
 			Status = AppStatus.Closed;
 		}
+
+		public virtual void ForceExit() {
+			OnAppClose();
+			Environment.Exit(0);
+		}
 	}
 }

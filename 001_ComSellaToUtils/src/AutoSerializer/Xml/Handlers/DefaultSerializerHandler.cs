@@ -4,7 +4,6 @@ using System.Diagnostics;
 using System.Linq;
 using System.Reflection;
 using System.Xml;
-using Com.SellaTo.Utils.Mobile;
 
 namespace Com.SellaTo.Utils.AutoSerializer.Xml.Handlers
 {

@@ -1,0 +1,11 @@
+// Stand-in for the Windows Phone 7 host: Silverlight's System.Windows.Media.Color.
+namespace System.Windows.Media
+{
+    public struct Color
+    {
+        public byte A { get; set; }
+        public byte R { get; set; }
+        public byte G { get; set; }
+        public byte B { get; set; }
+    }
+}
