@@ -2,7 +2,6 @@
 using System;
 using System.Collections.Generic;
 using System.Threading;
-using System.Windows.Resources;
 using System.IO;
 using System.Net;
 using System.Collections.ObjectModel;

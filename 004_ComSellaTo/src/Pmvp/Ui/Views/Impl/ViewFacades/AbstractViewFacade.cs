@@ -10,7 +10,6 @@ using Com.SellaTo.Pmvp.Ui.Views.Impl.ViewModels;
 using Com.SellaTo.Utils;
 using Com.SellaTo.Utils.Mobile;
 using Microsoft.Phone.Controls;
-using Com.SellaTo.Utils.Exceptions;
 using System.Threading;
 
 namespace Com.SellaTo.Pmvp.Ui.Views.Impl.ViewFacades
