@@ -42,23 +42,20 @@ namespace System.Windows.Navigation
             if (Navigated != null) Navigated(this, e);
         }
 
-        /// <summary>Navigation runs on the UI thread; called elsewhere, it is queued there.</summary>
+        /// <summary>
+        /// Like the phone's, navigation is queued on the UI thread and done after the caller
+        /// returns.
+        /// </summary>
         public bool Navigate(Uri source)
         {
-            RunOnUiThread(() => m_Frame.Navigate(source));
+            m_Frame.Dispatcher.BeginInvoke(() => m_Frame.Navigate(source));
             return true;
         }
 
         public void GoBack()
         {
             if (!m_Frame.CanGoBack) throw new InvalidOperationException("No entry to go back to");
-            RunOnUiThread(m_Frame.GoBack);
-        }
-
-        private void RunOnUiThread(Action a)
-        {
-            if (m_Frame.Dispatcher.CheckAccess()) a();
-            else m_Frame.Dispatcher.BeginInvoke(a);
+            m_Frame.Dispatcher.BeginInvoke(m_Frame.GoBack);
         }
     }
 }

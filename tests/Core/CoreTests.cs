@@ -31,7 +31,7 @@ namespace ComSellaTo.Tests.Core
         public void Close() { Calls.Add("close"); }
         public void Show() { Calls.Add("show"); Shown(); }
         public void DisplayErrorMessage(string text, string caption) { }
-        public void DisplayMessage(string text, string caption) { }
+        public void DisplayMessage(string text, string caption) { Calls.Add(caption + ": " + text); }
         public bool DisplayYesNoChoice(string text, string caption) { return true; }
         public void Dispose() { Disposed.Set(); }
     }

@@ -40,15 +40,17 @@ namespace ComSellaTo.Tests.Wp7
     {
         private readonly TextWriter m_Out = Console.Out;
         private readonly StringWriter m_Screen = new StringWriter();
+        private readonly TextWriter m_Synchronized;
 
         public Screen()
         {
             Console.SetOut(m_Screen);
+            m_Synchronized = Console.Out;
         }
 
         public string Text
         {
-            get { return m_Screen.ToString(); }
+            get { lock (m_Synchronized) return m_Screen.ToString(); }
         }
 
         public bool Shows(string text)

@@ -11,14 +11,14 @@ using Microsoft.Phone.Controls;
 namespace Com.SellaTo.Pmvp.Utils {
   public static class PmvpUtilsWp7ServiceLocator {
     public static void AddServices( IServiceLocator locator ) {
-      // The trailing true is an option of this mapping alone; the view mappings below leave it
-      // off.
+      // The trial service is kept; each presenter disposes its view, so the view mappings below
+      // build a new one every time.
       locator.AddMapping( typeof( ITrialModeService ), typeof( Model.Services.Impl.TrialModeService ), true );
 
-      locator.AddMapping( typeof( IAboutView ), typeof( AboutViewFacade ) );
+      locator.AddMapping( typeof( IAboutView ), typeof( AboutViewFacade ), false );
       // Bug reports and feedback share one view facade; the page tells which presenter to use.
-      locator.AddMapping( typeof( IReportBugView ), typeof( SendFeedbackViewFacade ) );
-      locator.AddMapping( typeof( ISendFeedbackView ), typeof( SendFeedbackViewFacade ) );
+      locator.AddMapping( typeof( IReportBugView ), typeof( SendFeedbackViewFacade ), false );
+      locator.AddMapping( typeof( ISendFeedbackView ), typeof( SendFeedbackViewFacade ), false );
     }
 
     public static void AddNavigationHelperMappings( NavigationHelper helper ) {

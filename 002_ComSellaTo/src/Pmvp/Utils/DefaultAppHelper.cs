@@ -184,6 +184,7 @@ namespace Com.SellaTo.Pmvp.Utils {
 		/// handler throws it stays Launching. The same applies to the other lifecycle methods.
 		/// </summary>
 		public virtual void OnAppLaunch() {
+			LaunchStatus = AppLaunchStatus.IsFresh;
 			Status = AppStatus.Launching;
 			FireLaunching();
 			Status = AppStatus.Launched;
@@ -196,6 +197,7 @@ namespace Com.SellaTo.Pmvp.Utils {
 		}
 
 		public virtual void OnAppResume() {
+			LaunchStatus = AppLaunchStatus.IsResume;
 			Status = AppStatus.Resuming;
 			FireResuming();
 			Status = AppStatus.Resumed;

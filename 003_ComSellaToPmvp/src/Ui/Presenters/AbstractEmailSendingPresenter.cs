@@ -52,7 +52,7 @@ namespace Com.SellaTo.Pmvp.Ui.Presenters {
     /// here.
     /// </summary>
     protected virtual void OnAppHelperRegistered() {
-      if ( AppHelper.LaunchStatus == AppLaunchStatus.Resuming ) AppResuming();
+      if ( AppHelper.LaunchStatus == AppLaunchStatus.IsResume ) AppResuming();
     }
 
     /// <summary>

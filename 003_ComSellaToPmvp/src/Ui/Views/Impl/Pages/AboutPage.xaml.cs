@@ -5,8 +5,6 @@ using Microsoft.Phone.Shell;
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Ink;
-using System.Windows.Media.Animation;
 using Microsoft.Phone.Tasks;
 using Com.SellaTo.Pmvp.Ui.Views;
 using System.ComponentModel;

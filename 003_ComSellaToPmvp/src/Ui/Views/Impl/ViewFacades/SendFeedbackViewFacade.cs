@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Ink;
-using System.Windows.Media.Animation;
 using Com.SellaTo.Pmvp.Ui.Views.Impl.Pages;
 using Com.SellaTo.Pmvp.Ui.Views.Impl.ViewModels;
 using Com.SellaTo.Utils;
