@@ -118,6 +118,7 @@ namespace Microsoft.Phone.Controls
         }
 
         private readonly List<JournalEntry> m_Journal = new List<JournalEntry>();
+        private PhoneApplicationPage m_Content;
 
         /// <summary>The frame that launchers leave and come back to; null before Start.</summary>
         internal static PhoneApplicationFrame Running { get; private set; }
@@ -129,10 +130,10 @@ namespace Microsoft.Phone.Controls
 
         public NavigationService NavigationService { get; private set; }
 
-        /// <summary>The page shown now.</summary>
+        /// <summary>The page shown now: set once its navigation has finished, null while leaving.</summary>
         public PhoneApplicationPage Content
         {
-            get { return m_Journal.Count > 0 ? Top.Page : null; }
+            get { return m_Content; }
         }
 
         internal bool CanGoBack
@@ -205,6 +206,7 @@ namespace Microsoft.Phone.Controls
         {
             if (m_Journal.Count == 0) return;
             PhoneApplicationService.Current.RaiseDeactivated();
+            m_Content = null;
             Top.Page.NavigatedFrom(new NavigationEventArgs(null, null));
             foreach (JournalEntry entry in m_Journal)
             {
@@ -217,7 +219,8 @@ namespace Microsoft.Phone.Controls
 
         private void Leave(Uri to)
         {
-            PhoneApplicationPage page = Content;
+            PhoneApplicationPage page = m_Content;
+            m_Content = null;
             if (page == null) return;
             page.NavigatedFrom(new NavigationEventArgs(null, to));
             page.RaiseInTree(false);
@@ -237,6 +240,7 @@ namespace Microsoft.Phone.Controls
             NavigationService.RaiseNavigated(e);
             entry.Page.NavigatedTo(e);
             entry.Page.RaiseInTree(true);
+            m_Content = entry.Page;
         }
     }
 }
