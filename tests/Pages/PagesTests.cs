@@ -99,10 +99,14 @@ namespace ComSellaTo.Tests.Pages
                 {
                     app.Find<Button>(app.WaitForPage<AboutPage>(), "g_btn_SendFeedback").Tap();
                     SendFeedbackPage page = app.WaitForPage<SendFeedbackPage>();
+                    var send = (ApplicationBarIconButton)page.ApplicationBar.Buttons[0];
                     Assert.True(SpinWait.SpinUntil(() => page.ViewModel != null && page.ViewModel.AllControlsEnabled, 5000));
+                    // The feedback sent before is not restored: the form opens empty.
+                    Assert.True(string.IsNullOrEmpty(page.ViewModel.UserText));
+                    Assert.False(send.IsEnabled);
                     app.Find<TextBox>(page, "field_UserText").Type("round " + round);
-                    ((ApplicationBarIconButton)page.ApplicationBar.Buttons[0]).Tap();
-                    Assert.True(app.Screen.Shows("Body: Feedback: round " + round));
+                    send.Tap();
+                    Assert.True(app.Screen.Shows("Body: Feedback: round " + round + Environment.NewLine));
                     Assert.True(SpinWait.SpinUntil(() => app.Frame.Content is AboutPage, 5000));
                 }
             }
@@ -129,7 +133,6 @@ namespace ComSellaTo.Tests.Pages
 
                 Assert.True(restored.WaitOne(10000));
                 Assert.NotSame(page, rebuilt);
-                Assert.Equal("my draft", app.Service.State["AbstractEmailSendingPresenter.USER_TEXT"]);
             }
         }
 

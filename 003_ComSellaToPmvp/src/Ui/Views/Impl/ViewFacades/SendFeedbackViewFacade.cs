@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
 using Com.SellaTo.Pmvp.Ui.Views.Impl.Pages;
@@ -100,7 +101,8 @@ namespace Com.SellaTo.Pmvp.Ui.Views.Impl.ViewFacades
       base.FireLoadedAndCheckFireReload();
 
       // A true flag means the user pressed send before leaving; it is reset to false so the thanks
-      // message and close happen only once per send.
+      // message and close happen only once per send. The close is raised as the Back key raises it,
+      // so the sent text is dropped.
       if ( myPage.State.ContainsKey( DO_SEND_MESSAGE_PRESSED ) )
       {
         bool doSendMessage = ( bool ) myPage.State[DO_SEND_MESSAGE_PRESSED];
@@ -109,6 +111,7 @@ namespace Com.SellaTo.Pmvp.Ui.Views.Impl.ViewFacades
         if ( doSendMessage )
         {
           DisplayMessage( "Your feedback is appreciated!", "Thanks" );
+          FireDoClose( myPage, new CancelEventArgs() );
           Close();
         }
       }
