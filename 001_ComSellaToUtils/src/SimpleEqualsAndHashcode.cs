@@ -123,6 +123,7 @@ namespace Com.SellaTo.Utils {
 				catch (Exception e)
 				{
 					Console.Out.WriteLine(e);
+					return false;
 				}
 				return true;
 			}
@@ -155,6 +156,7 @@ namespace Com.SellaTo.Utils {
 				catch (Exception e)
 				{
 					Console.Out.WriteLine(e);
+					return false;
 				}
 				return true;
 			}
@@ -199,6 +201,17 @@ namespace Com.SellaTo.Utils {
 		internal static void _hc(object obj, ref int hc, ref int idx)
 		{
 			int objhc = (obj != null) ? obj.GetHashCode() : idx;
+			if (obj is IEnumerable && !(obj is String))
+			{
+				// Sequences are compared item by item, so they are hashed by their items too.
+				int seqhc = 1;
+				int seqidx = 2;
+				foreach (object item in (IEnumerable) obj)
+				{
+					_hc(item, ref seqhc, ref seqidx);
+				}
+				objhc = seqhc;
+			}
 
 			if (hc == 1)
 			{
@@ -262,6 +275,16 @@ namespace Com.SellaTo.Utils {
 						if (!_myequals(value1, value2)) {
 							return false;
 						}
+					}
+				}
+			}
+			foreach (FieldInfo field
+				in type1.GetFields(BindingFlags.Instance | BindingFlags.Public)
+			) {
+				if (field.GetCustomAttributes(typeof(SimpleEqualsAndHashcodeAttribute), true).Length > 0) {
+					SimpleEqualsAndHashcodeAttribute attr = (SimpleEqualsAndHashcodeAttribute) field.GetCustomAttributes(typeof(SimpleEqualsAndHashcodeAttribute), true)[0];
+					if (attr.UseForEquals && !_myequals(field.GetValue(obj1), field.GetValue(obj2))) {
+						return false;
 					}
 				}
 			}

@@ -27,7 +27,7 @@ namespace Com.SellaTo.Utils {
 				if (i != 0) {
 					result.Append(", ");
 				}
-				result.Append(list[i].ToString());
+				result.Append(list[i] != null ? list[i].ToString() : "null");
 			}
 			result.Append(']');
 			return result.ToString();
@@ -229,7 +229,8 @@ namespace Com.SellaTo.Utils {
 			// searched for "aa" gives only index 0.
 			while ((index = wholeText.IndexOf(searchText, index)) != -1) {
 				lst.Add(index);
-				index += searchText.Length;
+				// An empty search text is found at every index, so the search still moves on.
+				index += Math.Max(searchText.Length, 1);
 				if (index >= wholeText.Length) {
 					break;
 				}
@@ -351,7 +352,7 @@ namespace Com.SellaTo.Utils {
 						}
 						break;
 					case STRING_VALIDATION.DECIMAL:
-						if (!StringUtils.MatchesExactly(@"^[\+-]?[0-9\.]*$", fieldText)) {
+						if (!StringUtils.MatchesExactly(@"^[\+-]?([0-9]+\.?[0-9]*|\.[0-9]+)?$", fieldText)) {
 							lst.Add(STRING_VALIDATION.DECIMAL);
 						}
 						break;
@@ -469,7 +470,8 @@ namespace Com.SellaTo.Utils {
 		}
 
 		public static void RemoveInvalidXmlChars(ref string source) {
-			int[] invalidXmlCharCodes = { 31, 11, 12, 14 };
+			// Every control character below 32 except tab, line feed and carriage return.
+			int[] invalidXmlCharCodes = { 0, 1, 2, 3, 4, 5, 6, 7, 8, 11, 12, 14, 15, 16, 17, 18, 19, 20, 21, 22, 23, 24, 25, 26, 27, 28, 29, 30, 31 };
 			foreach (var illegalChar in invalidXmlCharCodes) {
 				string invalidStr = new string((char)illegalChar, 1);
 				source = source.Replace(invalidStr, "");

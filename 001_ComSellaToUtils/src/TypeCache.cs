@@ -80,6 +80,7 @@ namespace Com.SellaTo.Utils
 						if (myTypeCacheMap.ContainsKey(alias)) {
 							myTypeCacheMap.Remove(alias);
 						}
+						myTypeNamesMap.Remove(alias);
 					}
 					myTypeNamesMap.Remove(typeNames.AssemblyQualifiedName);
 				}

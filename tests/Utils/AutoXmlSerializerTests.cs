@@ -1,8 +1,10 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Windows.Media;
+using System.Xml;
 using System.Xml.Linq;
 using Com.SellaTo.Utils.AutoSerializer;
 using Com.SellaTo.Utils.AutoSerializer.Xml;
@@ -47,6 +49,7 @@ namespace ComSellaTo.Tests.Utils
         public Color Tint { get; set; }
         public FileInfo File { get; set; }
         public Animal Pet { get; set; }
+        public object Boxed { get; set; }
     }
 
     public class Marked
@@ -68,6 +71,14 @@ namespace ComSellaTo.Tests.Utils
 
         [AutoSerializeForceHandler(typeof(DateSerializerHandler))]
         public DateTime Day { get; set; }
+
+        [AutoSerializeAsXmlElement("Due")]
+        [AutoSerializeForceHandler(typeof(DateSerializerHandler))]
+        public DateTime Deadline { get; set; }
+
+        [AutoSerializeAsXmlElement("Count")]
+        [AutoSerializeAsXmlChildElementAttribute]
+        public int Amount { get; set; }
 
         [AutoSerializeForceInclude]
         public string Computed { get { return "c"; } }
@@ -115,6 +126,7 @@ namespace ComSellaTo.Tests.Utils
                 Tint = new Color { A = 255, R = 10, G = 20, B = 30 },
                 File = new FileInfo("/tmp/some/file.txt"),
                 Pet = new Dog { Name = "Rex", Legs = 3 },
+                Boxed = new[] { 4, 5 },
             };
             return e;
         }
@@ -143,6 +155,7 @@ namespace ComSellaTo.Tests.Utils
             var dog = Assert.IsType<Dog>(r.Pet);
             Assert.Equal("Rex", dog.Name);
             Assert.Equal(3, dog.Legs);
+            Assert.Equal(e.Boxed, r.Boxed);
         }
 
         [Fact]
@@ -159,6 +172,9 @@ namespace ComSellaTo.Tests.Utils
             // Minimal mode marks only the value whose runtime type differs from the property's.
             Assert.Contains("Dog", xd.Root.Element("Pet").Attribute("className").Value);
             Assert.Null(xd.Root.Element("Text").Attribute("className"));
+            Assert.Equal(new[] { "4", "5" }, xd.Root.Element("Boxed").Elements().Select(x => x.Value));
+            // Nothing to write gives an empty document.
+            Assert.Null(AutoXmlSerializer.Serialize(null).Root);
         }
 
         [Fact]
@@ -218,8 +234,19 @@ namespace ComSellaTo.Tests.Utils
         [Fact]
         public void Attributes_ShapeTheXml()
         {
-            var m = new Marked { Code = "K1", Title = "T", Size = 5, Secret = "s", Day = new DateTime(2012, 3, 4, 5, 6, 7) };
-            XElement root = AutoXmlSerializer.Serialize(m).Root;
+            var m = new Marked { Code = "K1", Title = "T", Size = 5, Secret = "s", Day = new DateTime(2012, 3, 4, 5, 6, 7), Deadline = new DateTime(2013, 1, 2), Amount = 9 };
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            XElement root;
+            try
+            {
+                // A phone set to a region with another calendar writes the same date.
+                CultureInfo.CurrentCulture = new CultureInfo("th-TH");
+                root = AutoXmlSerializer.Serialize(m).Root;
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
 
             Assert.Equal("K1", root.Attribute("code").Value);
             Assert.Equal("T", root.Element("Label").Value);
@@ -236,6 +263,10 @@ namespace ComSellaTo.Tests.Utils
             Assert.Equal(5, r.Size);
             Assert.Null(r.Secret);
             Assert.Equal(new DateTime(2012, 3, 4), r.Day);
+            // A renamed element keeps its forced handler and its child element attribute.
+            Assert.Equal("2013-01-02", root.Element("Due").Value);
+            Assert.Equal(new DateTime(2013, 1, 2), r.Deadline);
+            Assert.Equal(9, r.Amount);
 
             m.Optional = "here";
             Assert.Equal("here", AutoXmlSerializer.Serialize(m).Root.Element("Optional").Value);
@@ -258,6 +289,9 @@ namespace ComSellaTo.Tests.Utils
             Assert.Equal(c.Shades, r.Shades);
             Assert.Equal(c.Names, r.Names);
             Assert.Equal(c.Bag, r.Bag);
+
+            c.Shades.Clear();
+            Assert.Empty(AutoXmlSerializer.DeserializeStreaming<Custom>(AutoXmlSerializer.Serialize(c).ToString()).Shades);
         }
 
         [Fact]
@@ -298,6 +332,16 @@ namespace ComSellaTo.Tests.Utils
             // A handler that is not the default for its type does not take it over.
             Assert.IsNotType<DateSerializerHandler>(AutoXmlSerializer.GetBestSerializerHandler(typeof(DateTime)));
             Assert.Null(AutoXmlSerializer.GetSerializerHandler(typeof(Dog).AssemblyQualifiedName));
+            // Empty text is null for a nullable date.
+            Assert.Null(AutoXmlSerializer.GetSerializerHandler(typeof(DateSerializerHandler)).Deserialize(typeof(DateTime?), "", DeserializationOptions.Default));
+
+            // The nullable handler writes the value it holds.
+            var xd = new XDocument();
+            using (XmlWriter xw = xd.CreateWriter())
+            {
+                AutoXmlSerializer.GetBestSerializerHandler(typeof(int?)).Serialize(xw, "V", null, typeof(int?), (int?)5, SerializationOptions.Default);
+            }
+            Assert.Equal("5", xd.Root.Value);
 
             AutoXmlSerializer.AddSearchAssembly(typeof(Dog).Assembly);
             Assert.Equal(typeof(Dog), AutoXmlSerializer.GetTypeFromClassnameAuto(typeof(Dog).FullName));

@@ -651,7 +651,7 @@ namespace Com.SellaTo.Utils.AutoSerializer.Xml
         /// <returns>An System.Xml.Linq.XDocument object with the serialized XML inside it</returns>
         public static XDocument Serialize(object o, SerializationOptions options)
         {
-            string rootClassName = o.GetType().Name;
+            string rootClassName = (o != null) ? o.GetType().Name : string.Empty;
             rootClassName = rootClassName.Replace('`', '_');  // Generic classes
             rootClassName = rootClassName.Replace('[', '_');  // Generic classes
             rootClassName = rootClassName.Replace(']', '_');  // Generic classes

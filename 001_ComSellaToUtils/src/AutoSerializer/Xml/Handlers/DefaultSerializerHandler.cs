@@ -302,6 +302,7 @@ namespace Com.SellaTo.Utils.AutoSerializer.Xml.Handlers
                         {
                             continue;
                         }
+                        propertyName = property.Name; // Forced handlers and attribute mappings are keyed by property name
 
                         Type fieldType = property.PropertyType;
 
@@ -435,7 +436,7 @@ namespace Com.SellaTo.Utils.AutoSerializer.Xml.Handlers
                 pars[i].ParameterType == typeof(double) ||
                 pars[i].ParameterType == typeof(decimal))
                 {
-                    args[i] = (byte)0;
+                    args[i] = Convert.ChangeType((byte)0, pars[i].ParameterType);
                 }
                 else if (pars[i].ParameterType == typeof(char))
                 {

@@ -24,8 +24,9 @@ namespace Com.SellaTo.Utils.AutoSerializer.Xml.Handlers.Custom {
 		}
 
 		public override string Serialize(object value) {
-			// Only the date part is written, in a fixed format that ParseExact below reads back.
-			return ((DateTime)value).ToString(DATE_FORMAT);
+			// Only the date part is written, in a fixed format and the invariant calendar that
+			// ParseExact below reads back.
+			return ((DateTime)value).ToString(DATE_FORMAT, System.Globalization.CultureInfo.InvariantCulture);
 		}
 
 		public override object Deserialize(Type type, string s, DeserializationOptions options) {
@@ -41,11 +42,10 @@ namespace Com.SellaTo.Utils.AutoSerializer.Xml.Handlers.Custom {
 					return null;
 				}
 			}
-			// Empty text gives DateTime.MinValue, unless the check below treats the type as
-			// nullable.
+			// Empty text gives DateTime.MinValue, or null for a nullable type.
 			if (String.IsNullOrEmpty(s)) {
 				// See if the destination is nullable/supports nulls
-				if (typeof(Nullable).IsAssignableFrom(type)) {
+				if (Nullable.GetUnderlyingType(type) != null) {
 					return null;
 				}
 				return DateTime.MinValue;

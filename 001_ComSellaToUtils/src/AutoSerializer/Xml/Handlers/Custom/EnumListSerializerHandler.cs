@@ -76,9 +76,8 @@ namespace Com.SellaTo.Utils.AutoSerializer.Xml.Handlers.Custom {
 			Type eleType = t.GetGenericArguments()[0];
 			IAutoXmlSerializerHandler eleHandler =
 					AutoXmlSerializer.GetBestSerializerHandler(eleType);
-			// An empty element splits into one empty entry, so an empty list reads back holding a
-			// single null.
-			string[] data = xmlSource.TextContent.Split(',');
+			// Empty entries are dropped, so an empty element reads back as an empty list.
+			string[] data = xmlSource.TextContent.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
 			foreach (string datum in data) {
 				if (string.IsNullOrEmpty(datum)) {
 					addMethod.Invoke(l, new object[] { null });

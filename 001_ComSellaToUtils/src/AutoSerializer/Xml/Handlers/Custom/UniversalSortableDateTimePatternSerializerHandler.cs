@@ -38,7 +38,7 @@ namespace Com.SellaTo.Utils.AutoSerializer.Xml.Handlers.Custom
             }
             if (String.IsNullOrEmpty(s))
             {
-                if (typeof(Nullable).IsAssignableFrom(type))
+                if (Nullable.GetUnderlyingType(type) != null)
                     return null;
                 else
                     return (DateTime)new DateTime();

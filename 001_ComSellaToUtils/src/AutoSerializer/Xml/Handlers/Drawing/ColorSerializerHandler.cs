@@ -30,7 +30,7 @@ namespace Com.SellaTo.Utils.AutoSerializer.Xml.Handlers.Drawing
             }
             if (String.IsNullOrEmpty(s))
             {
-                if (typeof(Nullable).IsAssignableFrom(type))
+                if (Nullable.GetUnderlyingType(type) != null)
                     return null;
                 else
                     return (Color)new Color();

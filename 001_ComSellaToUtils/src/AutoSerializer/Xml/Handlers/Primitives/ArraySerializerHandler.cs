@@ -31,7 +31,7 @@ namespace Com.SellaTo.Utils.AutoSerializer.Xml.Handlers.Primitives
                 return xw;
             }
 
-            Type elemType = expectedType.GetElementType();
+            Type elemType = type.GetElementType();
             IAutoXmlSerializerHandler handler = AutoXmlSerializer.GetBestSerializerHandler(elemType);
 
             if (elemType == typeof(byte))

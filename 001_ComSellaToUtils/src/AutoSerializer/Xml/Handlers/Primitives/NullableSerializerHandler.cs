@@ -26,7 +26,7 @@ namespace Com.SellaTo.Utils.AutoSerializer.Xml.Handlers.Primitives
             }
 
             Type runtimeType = value.GetType();
-            Type innerType = Nullable.GetUnderlyingType((value != null) ? value.GetType() : expectedType);
+            Type innerType = (value != null) ? value.GetType() : Nullable.GetUnderlyingType(expectedType);
             IAutoXmlSerializerHandler innerHandler = AutoXmlSerializer.GetBestSerializerHandler(innerType);
 
             if (innerHandler == null)
@@ -41,7 +41,7 @@ namespace Com.SellaTo.Utils.AutoSerializer.Xml.Handlers.Primitives
             SerializationOptions serOptions = MyExtensions.Clone2<SerializationOptions>(options);
             serOptions.Mode = SerializationMode.Verbose;
 
-            return innerHandler.Serialize(xw, nodeName, property, innerType, value, options);
+            return innerHandler.Serialize(xw, nodeName, property, innerType, value, serOptions);
         }
 
         public override object Deserialize(Type expectedType, IXmlSourceProvider xmlSource, DeserializationOptions options)
