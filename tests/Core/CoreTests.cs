@@ -99,6 +99,8 @@ namespace ComSellaTo.Tests.Core
         public KeyValuePair<string, string[]> Tag { get; set; }
         [SimpleEqualsAndHashcode(false, false, false)]
         public string Note { get; set; }
+        [SimpleEqualsAndHashcode]
+        public int Rank;
 
         public Versioned() { }
         public Versioned(Versioned other) { Name = "copy of " + other.Name; }
@@ -251,9 +253,9 @@ namespace ComSellaTo.Tests.Core
             Versioned a = make(), b = make();
             b.Note = "two";
             Assert.True(SimpleEqualsAndHashcode.Equals(a, b));
-            b.Parts = a.Parts;
-            b.Tag = a.Tag;
             Assert.Equal(SimpleEqualsAndHashcode.GetHashCode(a), SimpleEqualsAndHashcode.GetHashCode(b));
+            b.Rank = 1;
+            Assert.False(SimpleEqualsAndHashcode.Equals(a, b));
 
             b = make();
             b.Parts.Add(3);
@@ -301,6 +303,9 @@ namespace ComSellaTo.Tests.Core
             StreamUtils.CopyStream(source, target, new byte[2]);
             Assert.Equal(source.ToArray(), target.ToArray());
             Assert.Equal("héllo", new MemoryStream(target.ToArray()).ToString(Encoding.UTF8));
+            // A character split between two reads of the stream.
+            string longText = new string('a', 128 * 1024 - 1) + "é";
+            Assert.Equal(longText, new MemoryStream(Encoding.UTF8.GetBytes(longText)).ToString(Encoding.UTF8));
 
             Assert.True(" \t".IsNullOrEmptyOrBlank());
             Assert.True(" abc".EqualsInsensitive("ABC "));
@@ -316,6 +321,7 @@ namespace ComSellaTo.Tests.Core
             Assert.True(list.RemoveWhere(s => s == "a"));
             Assert.Equal(new[] { "B", "c" }, list);
             Assert.Throws<KeyNotFoundException>(() => list.Replace(s => s == "z", "Z"));
+            Assert.Throws<KeyNotFoundException>(() => new List<int> { 0, 1 }.Replace(i => i == 5, 7));
 
             var shade = DayOfWeek.Monday;
             Assert.True(Extensions.EnumTryParse("Friday", ref shade));

@@ -291,7 +291,7 @@ namespace Com.SellaTo.Utils {
 
 			// A match equal to default(T) cannot be told apart from no match, so a found null, or
 			// a found zero for value types, also throws.
-			if (ReferenceEquals(toReplace, default(T))) {
+			if (EqualityComparer<T>.Default.Equals(toReplace, default(T))) {
 				throw new KeyNotFoundException();
 			}
 

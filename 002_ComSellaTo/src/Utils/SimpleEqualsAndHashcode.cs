@@ -21,6 +21,16 @@ namespace Com.SellaTo.Utils
             // different places hash differently.
             var hvalue = (obj == null) ? idx : obj.GetHashCode();
 
+            // Sequences are compared item by item, so they are hashed by their items too.
+            if (obj is IEnumerable && !(obj is string))
+            {
+                int seqhc = 1;
+                int seqidx = 2;
+                foreach (object item in (IEnumerable)obj)
+                    _hc(item, ref seqhc, ref seqidx);
+                hvalue = seqhc;
+            }
+
             if (hc == 1)
             {
                 // The first member seeds the hash; a zero hash is replaced by idx so
@@ -97,8 +107,8 @@ namespace Com.SellaTo.Utils
         }
 
         /// <summary>
-        /// Compares only public instance properties carrying the attribute with UseForEquals;
-        /// fields are not compared, though GetHashCode does use them.
+        /// Compares public instance properties and then public fields carrying the attribute with
+        /// UseForEquals.
         /// </summary>
         public static bool Equals(object obj1, object obj2)
         {
@@ -140,6 +150,15 @@ namespace Com.SellaTo.Utils
                         }
                     }
                 }
+            }
+
+            foreach (FieldInfo info in t1.GetFields(
+                BindingFlags.Instance | BindingFlags.Public))
+            {
+                var attributes = info.GetCustomAttributes(typeof(SimpleEqualsAndHashcodeAttribute), true);
+                if (attributes.Length > 0 && ((SimpleEqualsAndHashcodeAttribute)attributes[0]).UseForEquals
+                    && !_myequals(info.GetValue(obj1), info.GetValue(obj2)))
+                    return false;
             }
 
             return true;

@@ -73,12 +73,13 @@ namespace Com.SellaTo.Utils {
 			}
 
 			var sb = new StringBuilder();
+			// One decoder for all chunks keeps a multi-byte character split across two reads whole.
+			var decoder = enc.GetDecoder();
 
 			DoStreamWork(source, (buffer, bytesRead) => {
-				// Each chunk is decoded on its own, so a multi-byte character split across two
-				// reads decodes wrongly.
-				var str = enc.GetString(buffer, 0, bytesRead);
-				sb.Append(str);
+				var chars = new char[decoder.GetCharCount(buffer, 0, bytesRead)];
+				decoder.GetChars(buffer, 0, bytesRead, chars, 0);
+				sb.Append(chars);
 			});
 
 			return sb.ToString();

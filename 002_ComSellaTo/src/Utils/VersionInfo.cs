@@ -70,7 +70,7 @@ namespace Com.SellaTo.Utils {
 		public string FullProductId {
 			get {
 				// The date is always written as (MM/dd/yyyy) in parentheses.
-				return String.Format("{0} {1} v{2} {3}", CompanyName, ProductName, VersionString, VersionDate.ToString("(MM/dd/yyyy)"));
+				return String.Format("{0} {1} v{2} {3}", CompanyName, ProductName, VersionString, VersionDate.ToString("(MM/dd/yyyy)", System.Globalization.CultureInfo.InvariantCulture));
 			}
 		}
 
