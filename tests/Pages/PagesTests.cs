@@ -161,6 +161,16 @@ namespace ComSellaTo.Tests.Pages
                 view.Send();
                 Assert.Contains("Error: Please enter your feedback.", view.Calls);
                 Assert.DoesNotContain("EmailComposeTask", app.Screen.Text);
+
+                // A bug report without details is refused and its log kept for the next try.
+                var log = app.Locator.GetImpl<IExceptionLogService>();
+                log.LogException(new InvalidOperationException("disk on fire"));
+                var bugView = new FeedbackView { UserText = " " };
+                new ReportBugPresenter(bugView).Show();
+                bugView.Send();
+                Assert.Contains("Error: Please enter some details about the crash/error.", bugView.Calls);
+                Assert.True(log.HasExceptionLog);
+                log.DeleteExceptionLog();
             }
         }
 
@@ -187,7 +197,7 @@ namespace ComSellaTo.Tests.Pages
                 Assert.Contains("To: bugs@localhost", app.Screen.Text);
                 Assert.True(app.Screen.Shows("MessageBox [Thanks]"));
                 app.WaitForPage<AboutPage>(about);
-                Assert.False(log.HasExceptionLog);
+                Assert.True(SpinWait.SpinUntil(() => !log.HasExceptionLog, 5000));
             }
         }
 
@@ -255,8 +265,9 @@ namespace ComSellaTo.Tests.Pages
     }
 
     /// <summary>A feedback view that records the messages shown and lets a test press send.</summary>
-    public class FeedbackView : ComSellaTo.Tests.Core.FakeView, ISendFeedbackView
+    public class FeedbackView : ComSellaTo.Tests.Core.FakeView, ISendFeedbackView, IReportBugView
     {
+        public bool IsBugReport { get; set; }
         public event Action DoSendEmail = delegate { };
         public string Prompt { get; set; }
         public string UserText { get; set; }

@@ -149,8 +149,16 @@ namespace Com.SellaTo.Pmvp.Ui.Presenters {
       View.EnableAllControls( false );
       ExecuteAsync( () => { 
         AppServiceLocator.Instance.GetImpl<ISendEmailService>().Send( EmailDestination, EmailSubject, EmailBody );
+        OnEmailSent();
         View.EnableAllControls( true );
       } );
+    }
+
+    /// <summary>
+    /// Runs on the worker thread once the email has been handed to the phone, and not when
+    /// Validate refused it or the send threw.
+    /// </summary>
+    protected virtual void OnEmailSent() {
     }
 
     protected String m_UserText;

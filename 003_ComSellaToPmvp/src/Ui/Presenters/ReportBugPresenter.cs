@@ -118,10 +118,9 @@ namespace Com.SellaTo.Pmvp.Ui.Presenters
 
     #endregion Fields
 
-    protected override void OnDoSendEmail()
+    protected override void OnEmailSent()
     {
-      base.OnDoSendEmail();
-      // The log is deleted only after the base send has run.
+      // The log is deleted only once the email holding it has been sent.
       m_ExceptionFileCheckService.DeleteExceptionLog();
     }
   }
