@@ -243,6 +243,37 @@ namespace ComSellaTo.Tests.Pages
         }
 
         [Fact]
+        public void ViewFacade_ShowAndMessagesWaitForTheirOwnPage()
+        {
+            using (var app = new PhoneApp("ok"))
+            {
+                app.WaitForPage<AboutPage>();
+                int feedbackPages = 0;
+                app.Navigation.Navigated += (s, e) => { if (e.Content is SendFeedbackPage) Interlocked.Increment(ref feedbackPages); };
+                var d = System.Windows.Deployment.Current.Dispatcher;
+                var gate = new ManualResetEventSlim();
+                // While the UI thread is busy, Show and a message both ask for the page; another
+                // page is navigated to before it.
+                d.BeginInvoke(() => { gate.Wait(); app.Frame.NavigationService.Navigate(new Uri(PhoneApp.AboutUri, UriKind.Relative)); });
+                var view = new SendFeedbackViewFacade();
+                Task show = Task.Run(() => view.Show());
+                Thread.Sleep(300);
+                Task message = Task.Run(() => view.DisplayMessage("Hi", "Note"));
+                Thread.Sleep(300);
+                gate.Set();
+
+                Assert.True(Task.WaitAll(new[] { show, message }, 10000));
+                Assert.True(app.Screen.Shows("MessageBox [Note] Hi"));
+                Assert.Equal(1, feedbackPages);
+
+                // On the UI thread the page can never arrive while the caller waits, so it throws.
+                Exception onUi = null;
+                Assert.True(Task.Run(() => d.Invoke(() => { try { new SendFeedbackViewFacade().DisplayMessage("x", "y"); } catch (Exception e) { onUi = e; } })).Wait(5000));
+                Assert.NotNull(onUi);
+            }
+        }
+
+        [Fact]
         public void TrialMode_FromTheStoreLicence()
         {
             using (var app = new PhoneApp())

@@ -70,6 +70,11 @@ namespace ComSellaTo.Tests.Wp7
         public ProbeControl() { BuiltOnUiThread = Dispatcher.CheckAccess(); }
     }
 
+    public class FaultyControl : Control
+    {
+        public FaultyControl() { throw new InvalidOperationException("no such control"); }
+    }
+
     public class Wp7Tests
     {
         [Fact]
@@ -224,6 +229,17 @@ namespace ComSellaTo.Tests.Wp7
 
             Assert.True(locator.GetImpl<ProbeControl>().BuiltOnUiThread);
             Assert.NotNull(locator.GetImpl<StringBuilder>());
+
+            // Asked for on the UI thread itself, the control is built there at once.
+            bool builtOnUi = false;
+            Assert.True(System.Threading.Tasks.Task.Run(() => Deployment.Current.Dispatcher.Invoke(() => builtOnUi = locator.GetImpl<ProbeControl>().BuiltOnUiThread)).Wait(5000));
+            Assert.True(builtOnUi);
+
+            // A control that cannot be built hands its fault to the caller.
+            locator.AddMapping(typeof(FaultyControl), false);
+            var faulty = System.Threading.Tasks.Task.Run(() => locator.GetImpl<FaultyControl>());
+            Exception fault = Assert.ThrowsAny<Exception>(() => faulty.Wait(5000));
+            Assert.Contains("no such control", fault.ToString());
         }
 
         [Fact]

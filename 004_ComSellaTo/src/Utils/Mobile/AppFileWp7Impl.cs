@@ -269,7 +269,9 @@ namespace Com.SellaTo.Utils.Mobile
             {
                 ManualResetEvent mre;
 
-                if (this.m_FileLockMap.TryGetValue(pathUpper, out mre))
+                bool isHeld;
+                lock (this.lock_m_FileLockMap) isHeld = this.m_FileLockMap.TryGetValue(pathUpper, out mre);
+                if (isHeld)
                 {
                     // Waiting happens outside the map lock so the holder's dispose callback can
                     // take that lock and signal.

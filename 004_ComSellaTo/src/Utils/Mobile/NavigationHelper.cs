@@ -59,8 +59,9 @@ namespace Com.SellaTo.Utils.Mobile
 				myCurrentPage = value;
 
 				// Follows the page's own NavigationService, which also moves the Navigated
-				// subscription to it.
-				NavigationService = myCurrentPage != null ? myCurrentPage.NavigationService : null;
+				// subscription to it; without a page the service is kept, so navigation is still
+				// followed.
+				if (myCurrentPage != null) NavigationService = myCurrentPage.NavigationService;
 
 				// Releases any thread blocked in WaitForCurrentPage; clearing the page blocks them
 				// again.
@@ -141,12 +142,12 @@ namespace Com.SellaTo.Utils.Mobile
 
 			sb.Append (m_PageTypeToMapping[type].PageUrl);
 
-			// Values are not escaped; e.g. [("id","5"),("m","x")] gives "/Page.xaml?id=5&m=x" for
+			// Values are escaped; e.g. [("id","5"),("m","x y")] gives "/Page.xaml?id=5&m=x%20y" for
 			// a PageUrl of "/Page.xaml".
 			if (parms != null && parms.Count > 0)
 			{
 				sb.Append ('?');
-				foreach (KeyValuePair<string, string> kvp in parms)sb.AppendFormat ("{0}={1}&", kvp.Key, kvp.Value);
+				foreach (KeyValuePair<string, string> kvp in parms)sb.AppendFormat ("{0}={1}&", kvp.Key, Uri.EscapeDataString (kvp.Value));
 				sb.Remove (sb.Length - 1, 1); // remove last '&'
 			}
 

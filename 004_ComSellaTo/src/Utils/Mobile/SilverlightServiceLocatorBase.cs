@@ -16,27 +16,32 @@ namespace Com.SellaTo.Utils.Mobile
         {
             get
             {
-                // Dispatcher must be set before any Control subclass is resolved.
+                // Dispatcher must be set before any Control subclass is resolved; on its own thread
+                // the control is built at once.
                 return (t) =>
                 {
-                    if (!t.IsSubclassOf(typeof(Control)))
+                    if (!t.IsSubclassOf(typeof(Control)) || this.Dispatcher.CheckAccess())
                     {
                         return this.CreateInstance(t);
                     }
                     else
                     {
                         object impl = null;
+                        Exception error = null;
                         ManualResetEvent mre = new ManualResetEvent(false);
 
                         // Controls must be built on the interface thread; the caller blocks until
-                        // the dispatcher has run the creation.
+                        // the dispatcher has run the creation, and gets its fault if it threw.
                         this.Dispatcher.BeginInvoke(() =>
                         {
-                            impl = this.CreateInstance(t);
+                            try { impl = this.CreateInstance(t); }
+                            catch (Exception e) { error = e; }
                             mre.Set();
                         });
 
                         mre.WaitOne();
+                        mre.Close();
+                        if (error != null) throw error;
 
                         return impl;
                     }

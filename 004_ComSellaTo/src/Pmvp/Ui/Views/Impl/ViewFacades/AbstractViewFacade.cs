@@ -154,6 +154,7 @@ namespace Com.SellaTo.Pmvp.Ui.Views.Impl.ViewFacades
                     // myPage.
                     myViewModel = null;
                     myPage = null;
+                    if (m_NavHelper != null) m_NavHelper.Navigated -= NavHelperNavigated;
                     m_NavHelper = null;
                     IsDisposing = false;
                     IsDisposed = true;
@@ -168,8 +169,8 @@ namespace Com.SellaTo.Pmvp.Ui.Views.Impl.ViewFacades
         #region Protected Methods
 
         /// <summary>
-        /// Runs once per ShowPage: it unsubscribes itself first so the shared NavigationHelper does
-        /// not keep this view reachable.
+        /// Runs until the page of this view arrives: it unsubscribes itself first so the shared
+        /// NavigationHelper does not keep this view reachable, and listens on after another page.
         /// </summary>
         private void NavHelperNavigated(object sender, NavigationEventArgs e)
         {
@@ -183,11 +184,12 @@ namespace Com.SellaTo.Pmvp.Ui.Views.Impl.ViewFacades
             {
                 if (myPage != null) return;
 
-                // Navigation landed on some other page type, so nothing is wired and the signal is
-                // not set.
+                // Navigation landed on some other page type, so nothing is wired yet and the
+                // handler waits for the navigation to this view's page.
                 if (!(e.Content is TPage))
                 {
                     myPage = null;
+                    m_NavHelper.Navigated += NavHelperNavigated;
                     return;
                 }
 
@@ -210,30 +212,34 @@ namespace Com.SellaTo.Pmvp.Ui.Views.Impl.ViewFacades
 
         protected void ShowPage(IList<KeyValuePair<String, String>> parms)
         {
-            // Double-checked so only one caller starts a navigation; a second caller returns at
-            // once instead of waiting for the page.
+            // Double-checked so only one caller starts a navigation; a later caller waits for the
+            // page of the navigation already started.
             if (myPage != null) return;
 
             lock (lock_myPage)
             {
                 if (myPage != null) return;
 
-                m_NavHelper = AppServiceLocator.Instance.GetImpl<NavigationHelper>();
-                m_NavHelper.Navigated += NavHelperNavigated;
-                // Reset before navigating so the wait below cannot pass on a signal from an
-                // earlier navigation.
-                m_NavHelperMre.Reset();
+                if (m_NavHelper == null)
+                {
+                    m_NavHelper = AppServiceLocator.Instance.GetImpl<NavigationHelper>();
+                    m_NavHelper.Navigated += NavHelperNavigated;
+                    // Reset before navigating so the wait below cannot pass on a signal from an
+                    // earlier navigation.
+                    m_NavHelperMre.Reset();
 
-                // Navigation to a page cannot be done on a background thread.
-                // OTOH this ViewFacade construction (and optionally Show) might
-                // not take place on the UI thread, depending on where the P connects
-                // us at. We thus have to make sure here this is run on the UI thread.
-                m_NavHelper.NavigateTo<TPage>(parms);
+                    // Navigation to a page cannot be done on a background thread.
+                    // OTOH this ViewFacade construction (and optionally Show) might
+                    // not take place on the UI thread, depending on where the P connects
+                    // us at. We thus have to make sure here this is run on the UI thread.
+                    m_NavHelper.NavigateTo<TPage>(parms);
+                }
             }
 
             // Waits outside the lock with no timeout, so a navigation that never reaches a TPage
-            // blocks the caller indefinitely. Called on the UI thread it cannot see Navigated,
-            // because that event is raised on the same thread.
+            // blocks the caller indefinitely. On the UI thread it could never see Navigated,
+            // because that event is raised on the same thread, so there it throws instead.
+            ThrowIfUiThread();
             m_NavHelperMre.WaitOne();
         }
 
