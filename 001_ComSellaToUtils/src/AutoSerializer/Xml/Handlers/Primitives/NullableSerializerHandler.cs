@@ -26,7 +26,7 @@ namespace Com.SellaTo.Utils.AutoSerializer.Xml.Handlers.Primitives
             }
 
             Type runtimeType = value.GetType();
-            Type innerType = (value != null) ? value.GetType() : Nullable.GetUnderlyingType(expectedType);
+            Type innerType = runtimeType; // A boxed nullable holding a value reports its underlying type
             IAutoXmlSerializerHandler innerHandler = AutoXmlSerializer.GetBestSerializerHandler(innerType);
 
             if (innerHandler == null)
