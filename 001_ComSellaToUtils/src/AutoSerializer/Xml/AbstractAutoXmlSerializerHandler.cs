@@ -38,7 +38,7 @@ namespace Com.SellaTo.Utils.AutoSerializer.Xml
 			return false;
 		}
 
-		public abstract System.Xml.XmlWriter Serialize(
+		public abstract XmlWriter Serialize(
 			XmlWriter xw,
 			string nodeName,
 			PropertyInfo property, Type expectedType, object value,
@@ -164,7 +164,7 @@ namespace Com.SellaTo.Utils.AutoSerializer.Xml
 			if (options == null) { throw new ArgumentNullException("options"); }
 
 			if (value == null) {
-				AbstractAutoXmlSerializerHandler.SetAttr(xw, "isNull", true.ToString());
+				AbstractAutoXmlSerializerHandler.SetAttr(xw, XML.ATTR.IS_NULL, true.ToString());
 				return;
 			}
 
@@ -182,7 +182,7 @@ namespace Com.SellaTo.Utils.AutoSerializer.Xml
 					SetMetadataClassName(xw, valueType);
 				}
 			}
-			if (options.Mode != SerializationMode.None && options.Mode == SerializationMode.Verbose
+			if (options.Mode == SerializationMode.Verbose
 			) {
 				SetMetadataHandler(xw);
 			}
@@ -194,17 +194,17 @@ namespace Com.SellaTo.Utils.AutoSerializer.Xml
 
 			string assembly = valueType.Assembly.FullName.Substring(0, valueType.Assembly.FullName.IndexOf(','));
 			if ( assembly == "mscorlib" || assembly == "System.Drawing" ) {
-				AbstractAutoXmlSerializerHandler.SetAttr(xw, "className", valueType.FullName);
+				AbstractAutoXmlSerializerHandler.SetAttr(xw, XML.ATTR.CLASSNAME, valueType.FullName);
 			}
 			else {
-				AbstractAutoXmlSerializerHandler.SetAttr(xw, "className", valueType.AssemblyQualifiedName);
+				AbstractAutoXmlSerializerHandler.SetAttr(xw, XML.ATTR.CLASSNAME, valueType.AssemblyQualifiedName);
 			}
 			return xw;
 		}
 
 		protected internal void SetMetadataHandler(XmlWriter xw) {
 			if (xw == null) { throw new ArgumentNullException("xw"); }
-			AbstractAutoXmlSerializerHandler.SetAttr(xw, "handler", this.GetType().AssemblyQualifiedName);
+			AbstractAutoXmlSerializerHandler.SetAttr(xw, XML.ATTR.HANDLER, this.GetType().AssemblyQualifiedName);
 		}
 
 		protected static XmlWriter AppendEmptyChild(

@@ -96,8 +96,8 @@ namespace Com.SellaTo.Utils.AutoSerializer.Xml
             {
                 string asm = mySearchAssemblyNames[i];
 
-                Assembly executingAsm = Assembly.Load(asm);
-                AddAllSerializerHandlersFrom(executingAsm);
+                Assembly searchAsm = Assembly.Load(asm);
+                AddAllSerializerHandlersFrom(searchAsm);
             }
 
             // In addition, always include System.Text.RegularExpressions for Regex support
@@ -358,7 +358,7 @@ namespace Com.SellaTo.Utils.AutoSerializer.Xml
             // If this type is already added don't do anything
             if (mySerializersByClassname.ContainsKey(handlerType.AssemblyQualifiedName))
             {
-                return (IAutoXmlSerializerHandler)mySerializersByClassname[handlerType.AssemblyQualifiedName];
+                return mySerializersByClassname[handlerType.AssemblyQualifiedName];
             }
 
             // Instantiate it
@@ -400,7 +400,7 @@ namespace Com.SellaTo.Utils.AutoSerializer.Xml
             // If this type is already added don't do anything
             if (mySerializersByClassname.ContainsKey(handlerType.AssemblyQualifiedName))
             {
-                return (IAutoXmlSerializerHandler)mySerializersByClassname[handlerType.AssemblyQualifiedName];
+                return mySerializersByClassname[handlerType.AssemblyQualifiedName];
             }
 
             // Instantiate it

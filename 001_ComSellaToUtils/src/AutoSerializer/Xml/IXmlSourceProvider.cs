@@ -53,7 +53,7 @@ namespace Com.SellaTo.Utils.AutoSerializer.Xml
                 if (!m_RetrievedClassName)
                 {
                     m_RetrievedClassName = true;
-                    myClassName = (Attributes.ContainsKey("className")) ? Attributes["className"] : null;
+                    myClassName = (Attributes.ContainsKey(AutoXmlSerializer.XML.ATTR.CLASSNAME)) ? Attributes[AutoXmlSerializer.XML.ATTR.CLASSNAME] : null;
                 }
                 return myClassName;
             }
@@ -75,7 +75,7 @@ namespace Com.SellaTo.Utils.AutoSerializer.Xml
                 {
                     m_RetrievedIsNull = true;
                     bool isNullBool;
-                    myIsNull = (Attributes.ContainsKey("isNull") && MyExtensions.Bool_TryParse(Attributes["isNull"], out isNullBool)) ? (bool?)isNullBool : null;
+                    myIsNull = (Attributes.ContainsKey(AutoXmlSerializer.XML.ATTR.IS_NULL) && MyExtensions.Bool_TryParse(Attributes[AutoXmlSerializer.XML.ATTR.IS_NULL], out isNullBool)) ? (bool?)isNullBool : null;
                 }
                 return myIsNull;
             }
@@ -91,7 +91,7 @@ namespace Com.SellaTo.Utils.AutoSerializer.Xml
                 if (!m_RetrievedHandler)
                 {
                     m_RetrievedHandler = true;
-                    myHandler = (Attributes.ContainsKey("handler")) ? Attributes["handler"] : null;
+                    myHandler = (Attributes.ContainsKey(AutoXmlSerializer.XML.ATTR.HANDLER)) ? Attributes[AutoXmlSerializer.XML.ATTR.HANDLER] : null;
                 }
                 return myHandler;
             }
