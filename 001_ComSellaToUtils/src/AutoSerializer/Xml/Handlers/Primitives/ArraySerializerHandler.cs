@@ -47,12 +47,10 @@ namespace Com.SellaTo.Utils.AutoSerializer.Xml.Handlers.Primitives
 
             while (enumerator.MoveNext())
             {
-                Type valueType = elemType;
                 IAutoXmlSerializerHandler valueHandler = handler;
-                Type tempValueType = enumerator.Current != null ? enumerator.Current.GetType() : null;
-                if (enumerator.Current != null && !elemType.Equals(tempValueType))
+                Type valueType = enumerator.Current != null ? enumerator.Current.GetType() : null;
+                if (enumerator.Current != null && !elemType.Equals(valueType))
                 {
-                    valueType = tempValueType;
                     valueHandler = AutoXmlSerializer.GetBestSerializerHandler(valueType);
                 }
                 valueHandler.Serialize(xw, XML.ITEM, null, elemType, enumerator.Current, options);

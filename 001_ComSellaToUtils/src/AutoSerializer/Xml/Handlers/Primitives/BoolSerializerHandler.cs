@@ -26,7 +26,6 @@ namespace Com.SellaTo.Utils.AutoSerializer.Xml.Handlers.Primitives
                 xw.WriteEndElement();
                 return xw;
             }
-            Type type = value.GetType();
             SetAttr(xw, XML.ATTR.VALUE, Serialize(value));
             xw.WriteEndElement();
             return xw;
@@ -38,7 +37,7 @@ namespace Com.SellaTo.Utils.AutoSerializer.Xml.Handlers.Primitives
             {
                 return null;
             }
-            return (string)value.ToString();
+            return value.ToString();
         }
 
         public override object Deserialize(Type expectedType, IXmlSourceProvider xmlSource, DeserializationOptions options)

@@ -35,7 +35,6 @@ namespace Com.SellaTo.Utils.AutoSerializer.Xml.Handlers.Primitives
 				xw.WriteEndElement();
 				return xw;
 			}
-			Type valueType = value.GetType();
 			AbstractAutoXmlSerializerHandler.SetAttr(xw, XML.ATTR.TICKS, Serialize(value));
 			xw.WriteEndElement();
 			return xw;

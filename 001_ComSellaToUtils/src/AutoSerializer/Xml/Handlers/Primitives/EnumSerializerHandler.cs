@@ -54,8 +54,7 @@ namespace Com.SellaTo.Utils.AutoSerializer.Xml.Handlers.Primitives {
 			try {
 				// The match ignores case. Text that no enum member matches returns null instead of
 				// throwing.
-				object value = Enum.Parse(type, s, true);
-				return value;
+				return Enum.Parse(type, s, true);
 			} catch {
 				return null;
 			}

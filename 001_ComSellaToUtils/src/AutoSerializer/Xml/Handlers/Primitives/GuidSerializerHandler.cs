@@ -18,8 +18,6 @@ namespace Com.SellaTo.Utils.AutoSerializer.Xml.Handlers.Primitives
                 xw.WriteEndElement();
                 return xw;
             }
-            Type type = value.GetType();
-
             xw.WriteString(Serialize(value));
             xw.WriteEndElement();
             return xw;
@@ -70,9 +68,7 @@ namespace Com.SellaTo.Utils.AutoSerializer.Xml.Handlers.Primitives
                 return null;
             }
 
-            Guid result = new Guid(s);
-
-            return result;
+            return new Guid(s);
         }
     }
 }

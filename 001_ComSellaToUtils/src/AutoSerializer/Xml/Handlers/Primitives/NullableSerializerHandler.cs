@@ -15,7 +15,7 @@ namespace Com.SellaTo.Utils.AutoSerializer.Xml.Handlers.Primitives
             }
         }
 
-        public override XmlWriter Serialize(XmlWriter xw, string nodeName, System.Reflection.PropertyInfo property, Type expectedType, object value, SerializationOptions options)
+        public override XmlWriter Serialize(XmlWriter xw, string nodeName, PropertyInfo property, Type expectedType, object value, SerializationOptions options)
         {
             if (value == null)
             {
@@ -25,8 +25,7 @@ namespace Com.SellaTo.Utils.AutoSerializer.Xml.Handlers.Primitives
                 return xw;
             }
 
-            Type runtimeType = value.GetType();
-            Type innerType = runtimeType; // A boxed nullable holding a value reports its underlying type
+            Type innerType = value.GetType(); // A boxed nullable holding a value reports its underlying type
             IAutoXmlSerializerHandler innerHandler = AutoXmlSerializer.GetBestSerializerHandler(innerType);
 
             if (innerHandler == null)
@@ -46,16 +45,15 @@ namespace Com.SellaTo.Utils.AutoSerializer.Xml.Handlers.Primitives
 
         public override object Deserialize(Type expectedType, IXmlSourceProvider xmlSource, DeserializationOptions options)
         {
-            System.Type type;
+            Type type;
             if (!DeserializeCheck(expectedType, xmlSource, options, out type)) return null;
 
-            Type innerType = System.Nullable.GetUnderlyingType(type);
+            Type innerType = Nullable.GetUnderlyingType(type);
             IAutoXmlSerializerHandler innerHandler = AutoXmlSerializer.GetBestSerializerHandler(innerType);
 
             object innerVal = innerHandler.Deserialize(innerType, xmlSource, options);
 
-            object retVal = type.GetConstructor(new Type[] { innerType }).Invoke(new object[] { innerVal });
-            return retVal;
+            return type.GetConstructor(new Type[] { innerType }).Invoke(new object[] { innerVal });
         }
     }
 }

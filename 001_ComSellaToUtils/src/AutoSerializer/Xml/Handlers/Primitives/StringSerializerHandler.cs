@@ -28,8 +28,6 @@ namespace Com.SellaTo.Utils.AutoSerializer.Xml.Handlers.Primitives
 				return xw;
 			}
 
-			Type valueType = value.GetType();
-
 			xw.WriteString(Serialize(value));
 			xw.WriteEndElement();
 			return xw;
