@@ -40,8 +40,6 @@ namespace Com.SellaTo.Utils.AutoSerializer.Xml.Handlers.Custom {
 				throw new AutoSerializerException(String.Format("Cannot serialize type {0}",
 						valueType.FullName));
 			}
-			IAutoXmlSerializerHandler eleHandler =
-					AutoXmlSerializer.GetBestSerializerHandler(eleType);
 			IEnumerator enumerator = (value as IEnumerable).GetEnumerator();
 			System.Text.StringBuilder sb = new System.Text.StringBuilder();
 			while (enumerator.MoveNext()) {
@@ -63,7 +61,7 @@ namespace Com.SellaTo.Utils.AutoSerializer.Xml.Handlers.Custom {
 				return null;
 			}
 			ConstructorInfo constructor = t.GetConstructor(new Type[] { });
-			object l = constructor.Invoke(null);
+			object list = constructor.Invoke(null);
 			MethodInfo addMethod = null;
 			Type constructedType = t.GetGenericTypeDefinition();
 			if (constructedType == typeof(List<>)) {
@@ -74,20 +72,17 @@ namespace Com.SellaTo.Utils.AutoSerializer.Xml.Handlers.Custom {
 				addMethod = t.GetMethod("Push");
 			}
 			Type eleType = t.GetGenericArguments()[0];
-			IAutoXmlSerializerHandler eleHandler =
-					AutoXmlSerializer.GetBestSerializerHandler(eleType);
 			// Empty entries are dropped, so an empty element reads back as an empty list.
 			string[] data = xmlSource.TextContent.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
 			foreach (string datum in data) {
 				if (string.IsNullOrEmpty(datum)) {
-					addMethod.Invoke(l, new object[] { null });
+					addMethod.Invoke(list, new object[] { null });
 					continue;
 				}
-				Type tmpEleType = eleType;
 				try {
 					// Unlike the single-enum handler, this parse is case-sensitive.
-					object o = Enum.Parse(tmpEleType, datum, false);
-					addMethod.Invoke(l, new object[] { o });
+					object o = Enum.Parse(eleType, datum, false);
+					addMethod.Invoke(list, new object[] { o });
 				} catch (Exception e) {
 					// Exceptions are sorted by their message text, so a change to that text would
 					// change which option applies.
@@ -100,7 +95,7 @@ namespace Com.SellaTo.Utils.AutoSerializer.Xml.Handlers.Custom {
 							throw;
 						}
 					}
-					addMethod.Invoke(l, new object[] { null });
+					addMethod.Invoke(list, new object[] { null });
 				}
 			}
 			// Items are pushed in the written order, so the stack comes out reversed. Popping
@@ -108,15 +103,14 @@ namespace Com.SellaTo.Utils.AutoSerializer.Xml.Handlers.Custom {
 			if (constructedType == typeof(Stack<>)) {
 				MethodInfo popMethod = t.GetMethod("Pop");
 				PropertyInfo countProperty = t.GetProperty("Count");
-				object l2 = constructor.Invoke(null);
-				while (((int)countProperty.GetValue(l, null)) > 0) {
-					object o = popMethod.Invoke(l, null);
-					addMethod.Invoke(l2, new object[] { o });
+				object reversed = constructor.Invoke(null);
+				while (((int)countProperty.GetValue(list, null)) > 0) {
+					object o = popMethod.Invoke(list, null);
+					addMethod.Invoke(reversed, new object[] { o });
 				}
-				l = null;
-				l = l2;
+				list = reversed;
 			}
-			return l;
+			return list;
 		}
 
 		public class XML : AbstractAutoXmlSerializerHandler.XML {

@@ -40,8 +40,6 @@ namespace Com.SellaTo.Utils.AutoSerializer.Xml.Handlers.Custom
 				xw.WriteEndElement();
 				return xw;
 			}
-			Type valueType = value.GetType();
-
 			IEnumerator ienum = ((IEnumerable) value).GetEnumerator();
 			Type kvpType = null;
 			PropertyInfo keyProperty = null;

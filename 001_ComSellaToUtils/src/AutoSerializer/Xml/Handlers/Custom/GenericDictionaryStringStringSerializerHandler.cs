@@ -32,7 +32,6 @@ namespace Com.SellaTo.Utils.AutoSerializer.Xml.Handlers.Custom
                 return xw;
             }
 
-            Type type = value.GetType();
             var enumerator = ((System.Collections.IEnumerable)value).GetEnumerator();
             while (enumerator.MoveNext())
             {
@@ -47,7 +46,7 @@ namespace Com.SellaTo.Utils.AutoSerializer.Xml.Handlers.Custom
 
         public override object Deserialize(Type expectedType, IXmlSourceProvider xmlSource, DeserializationOptions options)
         {
-            System.Type type;
+            Type type;
             if (!DeserializeCheck(expectedType, xmlSource, options, out type)) return null;
 
             ConstructorInfo constructorInfo = type.GetConstructor(new Type[0]);

@@ -41,7 +41,7 @@ namespace Com.SellaTo.Utils.AutoSerializer.Xml.Handlers.Custom
                 if (Nullable.GetUnderlyingType(type) != null)
                     return null;
                 else
-                    return (DateTime)new DateTime();
+                    return new DateTime();
             }
 
             return DateTime.ParseExact(s, CultureInfo.InvariantCulture.DateTimeFormat.UniversalSortableDateTimePattern, CultureInfo.InvariantCulture);

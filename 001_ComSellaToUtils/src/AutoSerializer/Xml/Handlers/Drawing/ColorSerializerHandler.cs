@@ -33,12 +33,12 @@ namespace Com.SellaTo.Utils.AutoSerializer.Xml.Handlers.Drawing
                 if (Nullable.GetUnderlyingType(type) != null)
                     return null;
                 else
-                    return (Color)new Color();
+                    return new Color();
             }
 
             Int32 argb = 0;
-            if (MyExtensions.Int_TryParse(s, out argb)) return (Color)new Color().SetFromArgb(argb);
-            else return (Color)new Color();
+            if (MyExtensions.Int_TryParse(s, out argb)) return new Color().SetFromArgb(argb);
+            else return new Color();
         }
     }
 }

@@ -33,8 +33,6 @@ namespace Com.SellaTo.Utils.AutoSerializer.Xml.Handlers.Collections.Generic
                 return xw;
             }
 
-            Type type = value.GetType();
-
             // Iterate each key-value pair
             var enumerator = ((System.Collections.IEnumerable)value).GetEnumerator();
             Type runtimeType = null;
@@ -54,7 +52,7 @@ namespace Com.SellaTo.Utils.AutoSerializer.Xml.Handlers.Collections.Generic
 
         public override object Deserialize(Type expectedType, IXmlSourceProvider xmlSource, DeserializationOptions options)
         {
-            System.Type type;
+            Type type;
             if (!DeserializeCheck(expectedType, xmlSource, options, out type)) return null;
 
             ConstructorInfo constructorInfo = type.GetConstructor(new Type[0]);
@@ -88,13 +86,13 @@ namespace Com.SellaTo.Utils.AutoSerializer.Xml.Handlers.Collections.Generic
                 PropertyInfo keyPropertyChild = keyProperty;
                 PropertyInfo valuePropertyChild = valueProperty;
 
-                Type cname = AbstractAutoXmlSerializerHandler.GetTypeFromClassname(child);
-                if (!kvType.IsSealed && cname != null && !cname.Equals(kvType))
+                Type childType = AbstractAutoXmlSerializerHandler.GetTypeFromClassname(child);
+                if (!kvType.IsSealed && childType != null && !childType.Equals(kvType))
                 {
-                    kvHandler = AutoXmlSerializer.GetBestSerializerHandler(child, handlerGenKeyValuePair, cname);
-                    kvTypeChild = cname;
-                    keyPropertyChild = cname.GetProperty("Key");
-                    valuePropertyChild = cname.GetProperty("Value");
+                    kvHandler = AutoXmlSerializer.GetBestSerializerHandler(child, handlerGenKeyValuePair, childType);
+                    kvTypeChild = childType;
+                    keyPropertyChild = childType.GetProperty("Key");
+                    valuePropertyChild = childType.GetProperty("Value");
                 }
 
                 // Deserialize KeyValuePair object

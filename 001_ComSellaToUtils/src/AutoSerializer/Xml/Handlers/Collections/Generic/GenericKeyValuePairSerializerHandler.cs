@@ -18,36 +18,30 @@ namespace Com.SellaTo.Utils.AutoSerializer.Xml.Handlers.Collections.Generic {
 				xw.WriteEndElement();
 				return xw;
 			}
-			Type valueType = value.GetType();
-			if (!valueType.IsGenericType) {
+			Type pairType = value.GetType();
+			if (!pairType.IsGenericType) {
 				xw.WriteEndElement();
 				return xw;
 			}
 			// The key and value types come from expectedType, not from the runtime value.
 			Type keyType = expectedType.GetGenericArguments()[0];
-			Type valueType2 = expectedType.GetGenericArguments()[1];
+			Type valueType = expectedType.GetGenericArguments()[1];
 			IAutoXmlSerializerHandler keyHandler =
 					AutoXmlSerializer.GetBestSerializerHandler(keyType);
 			IAutoXmlSerializerHandler valueHandler =
-					AutoXmlSerializer.GetBestSerializerHandler(valueType2);
-			Type tmpKeyType = keyType;
-			Type tmpValueType = valueType2;
-			IAutoXmlSerializerHandler tmpKeyHandler = keyHandler;
-			IAutoXmlSerializerHandler tmpValueHandler = valueHandler;
-			object key = valueType.InvokeMember("get_Key", BindingFlags.InvokeMethod, null, value, null);
-			object v = valueType.InvokeMember("get_Value", BindingFlags.InvokeMethod, null, value, null);
+					AutoXmlSerializer.GetBestSerializerHandler(valueType);
+			object key = pairType.InvokeMember("get_Key", BindingFlags.InvokeMethod, null, value, null);
+			object v = pairType.InvokeMember("get_Value", BindingFlags.InvokeMethod, null, value, null);
 			// When the declared type is not sealed and the key's runtime type differs, the key's
 			// own handler is used.
 			if (!keyType.IsSealed && key != null && !keyType.Equals(key.GetType())) {
-				tmpKeyType = key.GetType();
-				tmpKeyHandler = AutoXmlSerializer.GetBestSerializerHandler(tmpKeyType);
+				keyHandler = AutoXmlSerializer.GetBestSerializerHandler(key.GetType());
 			}
-			tmpKeyHandler.Serialize(xw, XML.KEY, null, keyType, key, options);
-			if (!valueType2.IsSealed && v != null && !valueType2.Equals(v.GetType())) {
-				tmpValueType = v.GetType();
-				tmpValueHandler = AutoXmlSerializer.GetBestSerializerHandler(tmpValueType);
+			keyHandler.Serialize(xw, XML.KEY, null, keyType, key, options);
+			if (!valueType.IsSealed && v != null && !valueType.Equals(v.GetType())) {
+				valueHandler = AutoXmlSerializer.GetBestSerializerHandler(v.GetType());
 			}
-			tmpValueHandler.Serialize(xw, XML.VALUE, null, valueType2, v, options);
+			valueHandler.Serialize(xw, XML.VALUE, null, valueType, v, options);
 			xw.WriteEndElement();
 			return xw;
 		}
@@ -73,28 +67,25 @@ namespace Com.SellaTo.Utils.AutoSerializer.Xml.Handlers.Collections.Generic {
 				}
 				bool isKey = (XML.KEY == itemXs.ElementName);
 				Type innerType = isKey ? keyArgType : valueArgType;
-				Type innerType2 = innerType;
 				IAutoXmlSerializerHandler innerHandler = isKey ? keyHandler : valueHandler;
-				IAutoXmlSerializerHandler innerHandler2 = innerHandler;
 				Type t = GetTypeFromClassname(itemXs);
 				// The type named in the element's metadata takes over only when the declared type
 				// can be subclassed.
 				if (!innerType.IsSealed && t != null && !t.Equals(innerType)) {
-					innerType2 = t;
-					innerHandler2 = AutoXmlSerializer.GetBestSerializerHandler(itemXs,
+					innerType = t;
+					innerHandler = AutoXmlSerializer.GetBestSerializerHandler(itemXs,
 							innerHandler, t);
 				}
 				if (isKey) {
-					key = innerHandler2.Deserialize(innerType2, itemXs, options);
+					key = innerHandler.Deserialize(innerType, itemXs, options);
 				} else {
-					value = innerHandler2.Deserialize(innerType2, itemXs, options);
+					value = innerHandler.Deserialize(innerType, itemXs, options);
 				}
 			}
 			// Any Key or Value element that is absent is passed to the constructor as null.
 			ConstructorInfo constructor =
 					type.GetConstructor(new Type[] { keyArgType, valueArgType });
-			object keyValue = constructor.Invoke(new object[] { key, value });
-			return keyValue;
+			return constructor.Invoke(new object[] { key, value });
 		}
 
 		public class XML : GenericDictionarySerializerHandler.XML {

@@ -24,7 +24,7 @@ namespace Com.SellaTo.Utils.AutoSerializer.Xml.Handlers.Collections.Generic
             }
         }
 
-        public override XmlWriter Serialize(XmlWriter xw, string nodeName, System.Reflection.PropertyInfo property, Type expectedType, object value, SerializationOptions options)
+        public override XmlWriter Serialize(XmlWriter xw, string nodeName, PropertyInfo property, Type expectedType, object value, SerializationOptions options)
         {
             xw.WriteStartElement(nodeName);
             this.SetMetadata(xw, property, expectedType, value, options);
@@ -64,7 +64,7 @@ namespace Com.SellaTo.Utils.AutoSerializer.Xml.Handlers.Collections.Generic
 
         public override object Deserialize(Type expectedType, IXmlSourceProvider xmlSource, DeserializationOptions options)
         {
-            System.Type type;
+            Type type;
             if (!DeserializeCheck(expectedType, xmlSource, options, out type)) return null;
 
             ConstructorInfo constructorInfo = type.GetConstructor(new Type[0]);
@@ -131,7 +131,6 @@ namespace Com.SellaTo.Utils.AutoSerializer.Xml.Handlers.Collections.Generic
                     methodAdd.Invoke(reverse, new object[] { childObject });
                 }
 
-                retVal = null;
                 retVal = reverse;
             }
             #endregion
