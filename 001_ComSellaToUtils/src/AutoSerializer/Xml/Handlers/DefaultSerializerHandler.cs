@@ -34,28 +34,28 @@ namespace Com.SellaTo.Utils.AutoSerializer.Xml.Handlers
             List<Tuple<PropertyInfo, IAutoXmlSerializerHandler, string, string>> childAttrs = new List<Tuple<PropertyInfo, IAutoXmlSerializerHandler, string, string>>();
             List<Tuple<PropertyInfo, IAutoXmlSerializerHandler, string>> normalProps = new List<Tuple<PropertyInfo, IAutoXmlSerializerHandler, string>>();
 
-            foreach (PropertyInfo property2 in properties)
+            foreach (PropertyInfo childProperty in properties)
             {
                 try
                 {
-                    if (property2.GetIndexParameters().Length > 0)
+                    if (childProperty.GetIndexParameters().Length > 0)
                     {
                         continue;
                     }
-                    object fieldValue = property2.GetValue(value, null);
+                    object fieldValue = childProperty.GetValue(value, null);
                     Type fieldType = fieldValue != null ? fieldValue.GetType() : null;
 
-                    if (Ignore(property2, fieldValue))
+                    if (Ignore(childProperty, fieldValue))
                     {
                         continue;
                     }
-                    string childName = property2.Name;
-                    IAutoXmlSerializerHandler childHandler = AutoXmlSerializer.GetBestSerializerHandler(property2.PropertyType);
+                    string childName = childProperty.Name;
+                    IAutoXmlSerializerHandler childHandler = AutoXmlSerializer.GetBestSerializerHandler(childProperty.PropertyType);
                     IAutoXmlSerializerHandler forceHandler = null;
                     string attrName = null;
                     bool isAttributeChildElement = false;
 
-                    foreach (Attribute attr in property2.GetCustomAttributes(true))
+                    foreach (Attribute attr in childProperty.GetCustomAttributes(true))
                     {
                         if (attr is AutoSerializeAsXmlElementAttribute)
                         {
@@ -86,7 +86,7 @@ namespace Com.SellaTo.Utils.AutoSerializer.Xml.Handlers
                     {
                         childHandler = forceHandler;
                     }
-                    else if (fieldType != null && !fieldType.Equals(property2.PropertyType))
+                    else if (fieldType != null && !fieldType.Equals(childProperty.PropertyType))
                     {
                         childHandler = AutoXmlSerializer.GetBestSerializerHandler(fieldType);
                     }
@@ -100,16 +100,16 @@ namespace Com.SellaTo.Utils.AutoSerializer.Xml.Handlers
                         if (!isAttributeChildElement)
                         {
                             ignoredNames.Add(attrName);
-                            defaultAttrs.Add(new Tuple<PropertyInfo, IAutoXmlSerializerHandler, string>(property2, childHandler, attrName));
+                            defaultAttrs.Add(new Tuple<PropertyInfo, IAutoXmlSerializerHandler, string>(childProperty, childHandler, attrName));
                         }
                         else
                         {
-                            childAttrs.Add(new Tuple<PropertyInfo, IAutoXmlSerializerHandler, string, string>(property2, childHandler, attrName, childName));
+                            childAttrs.Add(new Tuple<PropertyInfo, IAutoXmlSerializerHandler, string, string>(childProperty, childHandler, attrName, childName));
                         }
                     }
                     else
                     {
-                        normalProps.Add(new Tuple<PropertyInfo, IAutoXmlSerializerHandler, string>(property2, childHandler, childName));
+                        normalProps.Add(new Tuple<PropertyInfo, IAutoXmlSerializerHandler, string>(childProperty, childHandler, childName));
                     }
                 }
                 catch
@@ -187,7 +187,7 @@ namespace Com.SellaTo.Utils.AutoSerializer.Xml.Handlers
                 Dictionary<string, PropertyInfo> elementLookup = new Dictionary<string, PropertyInfo>();
                 Dictionary<string, string> attrNameMappings = new Dictionary<string, string>();
 
-                foreach (PropertyInfo property2 in type.GetProperties())
+                foreach (PropertyInfo childProperty in type.GetProperties())
                 {
                     bool ignore = false;
                     string forceHandler = null;
@@ -195,7 +195,7 @@ namespace Com.SellaTo.Utils.AutoSerializer.Xml.Handlers
                     string attrChildName = null;
                     string elementName = null;
 
-                    foreach (Attribute attr in property2.GetCustomAttributes(true))
+                    foreach (Attribute attr in childProperty.GetCustomAttributes(true))
                     {
                         if (attr is AutoSerializeIgnoreAttribute || attr is System.Xml.Serialization.XmlIgnoreAttribute)
                         {
@@ -211,12 +211,12 @@ namespace Com.SellaTo.Utils.AutoSerializer.Xml.Handlers
                         else if (attr is AutoSerializeAsXmlAttributeAttribute)
                         {
                             AutoSerializeAsXmlAttributeAttribute xmlAttrAttr = (AutoSerializeAsXmlAttributeAttribute)attr;
-                            attrName = !string.IsNullOrEmpty(xmlAttrAttr.AttributeName) ? xmlAttrAttr.AttributeName : property2.Name;
+                            attrName = !string.IsNullOrEmpty(xmlAttrAttr.AttributeName) ? xmlAttrAttr.AttributeName : childProperty.Name;
                         }
                         else if (attr is AutoSerializeAsXmlElementAttribute)
                         {
                             AutoSerializeAsXmlElementAttribute xmlElementAttr = (AutoSerializeAsXmlElementAttribute)attr;
-                            elementName = !string.IsNullOrEmpty(xmlElementAttr.ElementName) ? xmlElementAttr.ElementName : property2.Name;
+                            elementName = !string.IsNullOrEmpty(xmlElementAttr.ElementName) ? xmlElementAttr.ElementName : childProperty.Name;
                         }
                         else if (attr is AutoSerializeAsXmlChildElementAttributeAttribute)
                         {
@@ -225,16 +225,16 @@ namespace Com.SellaTo.Utils.AutoSerializer.Xml.Handlers
                         }
                     }
 
-                    if (!property2.CanWrite || ignore)
+                    if (!childProperty.CanWrite || ignore)
                     {
-                        ignoredNames.Add(property2.Name);
+                        ignoredNames.Add(childProperty.Name);
                         continue;
                     }
 
                     if (!string.IsNullOrEmpty(forceHandler))
                     {
-                        IAutoXmlSerializerHandler temp = AutoXmlSerializer.GetSerializerHandler(forceHandler);
-                        if (temp == null)
+                        IAutoXmlSerializerHandler loadedHandler = AutoXmlSerializer.GetSerializerHandler(forceHandler);
+                        if (loadedHandler == null)
                         {
                             if (options.ThrowMissingHandlerExceptions)
                             {
@@ -243,20 +243,20 @@ namespace Com.SellaTo.Utils.AutoSerializer.Xml.Handlers
                         }
                         else
                         {
-                            handlers[property2.Name] = temp;
+                            handlers[childProperty.Name] = loadedHandler;
                         }
                     }
                     if (!string.IsNullOrEmpty(attrName))
                     {
-                        attrLookup[attrName] = property2;
+                        attrLookup[attrName] = childProperty;
                     }
                     if (!string.IsNullOrEmpty(attrChildName))
                     {
-                        attrNameMappings[property2.Name] = attrChildName;
+                        attrNameMappings[childProperty.Name] = attrChildName;
                     }
                     if (!string.IsNullOrEmpty(elementName))
                     {
-                        elementLookup[elementName] = property2;
+                        elementLookup[elementName] = childProperty;
                     }
                 }
 
