@@ -67,10 +67,6 @@ namespace Com.SellaTo.Utils {
 				return false;
 			}
 
-			Type type3 = typeof(KeyValuePair<,>);
-			Type type2 = typeof(List<>);
-			Type type1 = typeof(IEnumerable);
-
 			Type obj1t = obj1.GetType();
 			Type obj2t = obj2.GetType();
 
@@ -83,7 +79,7 @@ namespace Com.SellaTo.Utils {
 			{
 				return obj1.Equals(obj2);
 			}
-			else if ( (obj1t.IsGenericType && obj1t.GetGenericTypeDefinition().Equals(type2)) ||
+			else if ( (obj1t.IsGenericType && obj1t.GetGenericTypeDefinition().Equals(typeof(List<>))) ||
 				(obj1 is IList)
 			)
 			{
@@ -127,7 +123,7 @@ namespace Com.SellaTo.Utils {
 				}
 				return true;
 			}
-			else if (type1.IsAssignableFrom(obj1t))
+			else if (typeof(IEnumerable).IsAssignableFrom(obj1t))
 			{
 				IEnumerator obj1enum = ((IEnumerable) obj1).GetEnumerator();
 				IEnumerator obj2enum = ((IEnumerable) obj2).GetEnumerator();
@@ -160,7 +156,7 @@ namespace Com.SellaTo.Utils {
 				}
 				return true;
 			}
-			else if (obj1t.IsGenericType && obj1t.GetGenericTypeDefinition().Equals(type3))
+			else if (obj1t.IsGenericType && obj1t.GetGenericTypeDefinition().Equals(typeof(KeyValuePair<,>)))
 			{
 				if (!_myequals(
 					obj1t.GetProperty("Key").GetValue(obj1, null),

@@ -90,7 +90,7 @@ namespace Com.SellaTo.Utils
                     {
                         try
                         {
-                            type = System.Type.GetType(cname);
+                            type = Type.GetType(cname);
                         } catch (Exception)
                         { }
 
@@ -105,7 +105,7 @@ namespace Com.SellaTo.Utils
                         {
                             try
                             {
-                                System.Reflection.Assembly assem = System.Reflection.Assembly.Load(aname);
+                                Assembly assem = Assembly.Load(aname);
 
                                 foreach (string cname in cnames)
                                 {
@@ -125,22 +125,21 @@ namespace Com.SellaTo.Utils
                 }
                 else if (retryStage == 4)
                 {
-                    Assembly[] callerAssemblies = { System.Reflection.Assembly.GetCallingAssembly(), System.Reflection.Assembly.GetExecutingAssembly() };
-                    foreach (System.Reflection.Assembly ass in callerAssemblies)
+                    Assembly[] callerAssemblies = { Assembly.GetCallingAssembly(), Assembly.GetExecutingAssembly() };
+                    foreach (Assembly callerAssembly in callerAssemblies)
                     {
-                        if (ass == null) continue;
+                        if (callerAssembly == null) continue;
 
                         foreach (string cname in cnames)
                         {
-                            type = ass.GetType(cname);
+                            type = callerAssembly.GetType(cname);
                             if (type != null) break;
                         }
                     }
                 }
                 else if (retryStage == 5)
                 {
-                    if (maybeArrayType == true) endFlag = true;
-                    else endFlag = true;
+                    endFlag = true;
                 }
 
                 if (type != null) break;
