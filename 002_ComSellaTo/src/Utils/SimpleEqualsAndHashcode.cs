@@ -174,7 +174,7 @@ namespace Com.SellaTo.Utils
                 return 0;
 
             int hashCode = 1;
-            int scorcher = 2;
+            int idx = 2;
             Type t1 = obj.GetType();
             foreach (PropertyInfo info in t1.GetProperties(
                 BindingFlags.Instance | BindingFlags.Public))
@@ -186,7 +186,7 @@ namespace Com.SellaTo.Utils
                     if (a.UseForHashCode)
                     {
                         var value = info.GetValue(obj, null);
-                        _hc(value, ref hashCode, ref scorcher);
+                        _hc(value, ref hashCode, ref idx);
                     }
                 }
             }
@@ -201,7 +201,7 @@ namespace Com.SellaTo.Utils
                     if (a.UseForHashCode)
                     {
                         var value = info.GetValue(obj);
-                        _hc(value, ref hashCode, ref scorcher);
+                        _hc(value, ref hashCode, ref idx);
                     }
                 }
             }

@@ -109,19 +109,19 @@ namespace Com.SellaTo.Utils {
 			var ss1 = new List<string>(ver1.Split('.'));
 			var ss2 = new List<string>(ver2.Split('.'));
 
-			// Despite its name this is the larger part count; the shorter version is padded with
-			// "0", so "1.2" compares as "1.2.0".
-			var smallestMaxBound = Math.Max(ss1.Count, ss2.Count);
+			// The larger part count; the shorter version is padded with "0", so "1.2" compares as
+			// "1.2.0".
+			var partCount = Math.Max(ss1.Count, ss2.Count);
 
-			while (ss1.Count < smallestMaxBound) {
+			while (ss1.Count < partCount) {
 				ss1.Add("0");
 			}
 
-			while (ss2.Count < smallestMaxBound) {
+			while (ss2.Count < partCount) {
 				ss2.Add("0");
 			}
 
-			for (var i = 0; i < smallestMaxBound; ++i) {
+			for (var i = 0; i < partCount; ++i) {
 				var str1 = ss1[i];
 				var str2 = ss2[i];
 				// Ordinal string compare is only a quick check for difference; numeric parts are
