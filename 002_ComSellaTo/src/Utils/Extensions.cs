@@ -119,7 +119,7 @@ namespace Com.SellaTo.Utils {
 				int.Parse(self);
 				return true;
 			}
-			catch (Exception e) {
+			catch (Exception) {
 			}
 
 			return false;
@@ -342,7 +342,7 @@ namespace Com.SellaTo.Utils {
 			try {
 				return int.Parse(s);
 			}
-			catch (Exception ex) {
+			catch (Exception) {
 			}
 
 			return def;
@@ -356,7 +356,7 @@ namespace Com.SellaTo.Utils {
 			try {
 				return double.Parse(s);
 			}
-			catch (Exception ex) {
+			catch (Exception) {
 			}
 
 			return def;
@@ -384,11 +384,10 @@ namespace Com.SellaTo.Utils {
 			try {
 				// Parsing is case-sensitive because ignoreCase is false; on failure result is left
 				// unchanged.
-				TEnum et = (TEnum) Enum.Parse(typeof(TEnum), enumStr, false);
-				result = et;
+				result = (TEnum) Enum.Parse(typeof(TEnum), enumStr, false);
 				return true;
 			}
-			catch (Exception e) {
+			catch (Exception) {
 			}
 
 			return false;

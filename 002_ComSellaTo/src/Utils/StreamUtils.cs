@@ -8,12 +8,12 @@ namespace Com.SellaTo.Utils {
 	public static class StreamUtils {
 		const int STREAM_BUFFER_SIZE = 128 * 1024; // 128k
 
-		public static void CopyStream(System.IO.Stream source, System.IO.Stream target) {
+		public static void CopyStream(Stream source, Stream target) {
 			// Each call without a buffer allocates a new 128 KB array.
 			CopyStream(source, target, new byte[STREAM_BUFFER_SIZE]);
 		}
 
-		public static void CopyStream(System.IO.Stream source, System.IO.Stream target, byte[] buffer) {
+		public static void CopyStream(Stream source, Stream target, byte[] buffer) {
 			if (source == null) {
 				throw new ArgumentNullException("source");
 			}
@@ -39,11 +39,11 @@ namespace Com.SellaTo.Utils {
 
 		public delegate void PassByteArrayIntRetVoid(byte[] b, int i);
 
-		public static void DoStreamWork(System.IO.Stream source, PassByteArrayIntRetVoid method) {
+		public static void DoStreamWork(Stream source, PassByteArrayIntRetVoid method) {
 			DoStreamWork(source, null, method);
 		}
 
-		public static void DoStreamWork(System.IO.Stream source, byte[] buffer, PassByteArrayIntRetVoid method) {
+		public static void DoStreamWork(Stream source, byte[] buffer, PassByteArrayIntRetVoid method) {
 			if (source == null) {
 				throw new ArgumentNullException("source");
 			}
@@ -67,7 +67,7 @@ namespace Com.SellaTo.Utils {
 			}
 		}
 
-		public static string ToString(this System.IO.Stream source, Encoding enc) {
+		public static string ToString(this Stream source, Encoding enc) {
 			if (source == null) {
 				throw new ArgumentNullException("source");
 			}

@@ -7,7 +7,7 @@ namespace Com.SellaTo.Pmvp.Ui.Presenters {
 	public abstract class AbstractPresenter {
 		#region Properties
 
-		protected List<System.IDisposable> components = new List<System.IDisposable>();
+		protected List<IDisposable> components = new List<System.IDisposable>();
 
 		/// <summary>
 		/// Used for simple navigating back and forth between views
