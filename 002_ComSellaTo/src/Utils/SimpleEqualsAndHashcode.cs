@@ -135,19 +135,17 @@ namespace Com.SellaTo.Utils
             foreach (PropertyInfo info in t1.GetProperties(
                 BindingFlags.Instance | BindingFlags.Public))
             {
+                var attributes = info.GetCustomAttributes(typeof(SimpleEqualsAndHashcodeAttribute), true);
+                if (attributes.Length > 0)
                 {
-                    var attributes = info.GetCustomAttributes(typeof(SimpleEqualsAndHashcodeAttribute), true);
-                    if (attributes.Length > 0)
+                    var a = (SimpleEqualsAndHashcodeAttribute)attributes[0];
+                    if (a.UseForEquals)
                     {
-                        var a = (SimpleEqualsAndHashcodeAttribute)attributes[0];
-                        if (a.UseForEquals)
-                        {
-                            tvalue1 = info.GetValue(obj1, null);
-                            tvalue2 = info.GetValue(obj2, null);
+                        tvalue1 = info.GetValue(obj1, null);
+                        tvalue2 = info.GetValue(obj2, null);
 
-                            if (!_myequals(tvalue1, tvalue2))
-                                return false;
-                        }
+                        if (!_myequals(tvalue1, tvalue2))
+                            return false;
                     }
                 }
             }
@@ -223,8 +221,7 @@ namespace Com.SellaTo.Utils
             if (cloneInfo == null)
                 throw new Exception(string.Format("No cloning constructor found for type: \"{0}\"", t1.FullName));
 
-            object clone = cloneInfo.Invoke(new object[] { obj1 });
-            return clone;
+            return cloneInfo.Invoke(new object[] { obj1 });
         }
 
         /// <summary>
@@ -286,23 +283,21 @@ namespace Com.SellaTo.Utils
             foreach (PropertyInfo info in sourceType.GetProperties(
                 BindingFlags.Instance | BindingFlags.Public))
             {
+                var attributes = info.GetCustomAttributes(typeof(SimpleEqualsAndHashcodeAttribute), true);
+                if (attributes.Length > 0)
                 {
-                    var attributes = info.GetCustomAttributes(typeof(SimpleEqualsAndHashcodeAttribute), true);
-                    if (attributes.Length > 0)
+                    var a = (SimpleEqualsAndHashcodeAttribute)attributes[0];
+                    if (a.UseForClone)
                     {
-                        var a = (SimpleEqualsAndHashcodeAttribute)attributes[0];
-                        if (a.UseForClone)
+                        var toInfo = targetType.GetProperty(info.Name, BindingFlags.Instance | BindingFlags.Public);
+                        if (toInfo != null && toInfo.PropertyType.Equals(info.PropertyType))
                         {
-                            var toInfo = targetType.GetProperty(info.Name, BindingFlags.Instance | BindingFlags.Public);
-                            if (toInfo != null && toInfo.PropertyType.Equals(info.PropertyType))
+                            object tvalue = info.GetValue(source, null);
+                            if (tvalue != null && tvalue is ICloneable)
                             {
-                                object tvalue = info.GetValue(source, null);
-                                if (tvalue != null && tvalue is ICloneable)
-                                {
-                                    tvalue = ((ICloneable)tvalue).Clone();
-                                }
-                                toInfo.SetValue(target, tvalue, null);
+                                tvalue = ((ICloneable)tvalue).Clone();
                             }
+                            toInfo.SetValue(target, tvalue, null);
                         }
                     }
                 }
