@@ -12,17 +12,6 @@ using System.Windows.Input;
 
 namespace Com.SellaTo.Pmvp.Ui.Views.Impl.Pages
 {
-  public class SendFeedbackPageBase : PageBase< SendFeedbackPageViewModel >
-  {
-    #region Constructors
-
-    public SendFeedbackPageBase()
-    {
-    }
-
-    #endregion Constructors
-  }
-
   public sealed partial class SendFeedbackPage
   {
     #region Events
