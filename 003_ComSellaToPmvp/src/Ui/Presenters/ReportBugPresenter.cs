@@ -26,7 +26,7 @@ namespace Com.SellaTo.Pmvp.Ui.Presenters
     {
       service.ThrowIfNull( "service" );
       config.ThrowIfNull( "m_Config" );
-      m_ExceptionFileCheckService = service;
+      m_ExceptionLogService = service;
       m_Config = config;
     }
 
@@ -37,9 +37,9 @@ namespace Com.SellaTo.Pmvp.Ui.Presenters
     protected override void RefreshData()
     {
       // m_BugText stays null when there is no log.
-      if ( m_ExceptionFileCheckService.HasExceptionLog )
+      if ( m_ExceptionLogService.HasExceptionLog )
       {
-        m_BugText = m_ExceptionFileCheckService.GetExceptionLog();
+        m_BugText = m_ExceptionLogService.GetExceptionLog();
       }
     }
 
@@ -55,7 +55,7 @@ namespace Com.SellaTo.Pmvp.Ui.Presenters
       else
       {
         // Declining still deletes the log so the prompt is not repeated on the next start.
-        m_ExceptionFileCheckService.DeleteExceptionLog();
+        m_ExceptionLogService.DeleteExceptionLog();
         View.Close();
       }
     }
@@ -112,7 +112,7 @@ namespace Com.SellaTo.Pmvp.Ui.Presenters
     #region Fields
 
     private const string SAVE_FILE = "ReportBug.txt";
-    private readonly IExceptionLogService m_ExceptionFileCheckService;
+    private readonly IExceptionLogService m_ExceptionLogService;
     private readonly ReportBugPresenterConfig m_Config;
     private string m_BugText;
 
@@ -121,7 +121,7 @@ namespace Com.SellaTo.Pmvp.Ui.Presenters
     protected override void OnEmailSent()
     {
       // The log is deleted only once the email holding it has been sent.
-      m_ExceptionFileCheckService.DeleteExceptionLog();
+      m_ExceptionLogService.DeleteExceptionLog();
     }
   }
 }
