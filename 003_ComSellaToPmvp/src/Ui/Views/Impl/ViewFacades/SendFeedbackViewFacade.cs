@@ -5,6 +5,7 @@ using System.Windows;
 using System.Windows.Controls;
 using Com.SellaTo.Pmvp.Ui.Views.Impl.Pages;
 using Com.SellaTo.Pmvp.Ui.Views.Impl.ViewModels;
+using Com.SellaTo.Mobile.Apps.QuickText.Ui.Views.Impl;
 using Com.SellaTo.Utils;
 using Microsoft.Phone.Controls;
 using Microsoft.Phone.Shell;
@@ -127,7 +128,7 @@ namespace Com.SellaTo.Pmvp.Ui.Views.Impl.ViewFacades
       WaitForShownThenBeginInvokeAsync( () =>
       {
         myPage.FocusOnUserTextControl();
-      }, 300 );
+      }, ViewImplConstants.FOCUS_DELAY_MS );
     }
 
     #endregion Methods
