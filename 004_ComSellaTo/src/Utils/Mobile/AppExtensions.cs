@@ -155,9 +155,9 @@ namespace Com.SellaTo.Utils.Mobile
                 var p = child as Panel;
                 if (p != null)
                 {
-                    foreach (UIElement child2 in p.GetAllChildren())
+                    foreach (UIElement descendant in p.GetAllChildren())
                     {
-                        yield return child2;
+                        yield return descendant;
                     }
                 }
             }

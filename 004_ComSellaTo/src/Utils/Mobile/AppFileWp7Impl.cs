@@ -284,10 +284,10 @@ namespace Com.SellaTo.Utils.Mobile
                     // so loop back and wait on its event.
                     if (this.m_FileLockMap.ContainsKey(pathUpper)) continue;
 
-                    ManualResetEvent mre2 = new ManualResetEvent(false);
+                    ManualResetEvent releasedMre = new ManualResetEvent(false);
                     // The new event starts unsignalled, so later callers for this path block on it
                     // until the lock is disposed.
-                    this.m_FileLockMap[pathUpper] = mre2;
+                    this.m_FileLockMap[pathUpper] = releasedMre;
 
                     return new FileLock(path, () =>
                     {
@@ -297,7 +297,7 @@ namespace Com.SellaTo.Utils.Mobile
                             // free; the event is never reset, and waiters still holding it pass
                             // through and recheck.
                             this.m_FileLockMap.Remove(pathUpper);
-                            mre2.Set();
+                            releasedMre.Set();
                         }
                     });
                 }

@@ -20,11 +20,11 @@ namespace Com.SellaTo.Pmvp.Model.Services.Impl
 		/// first use of this class.
 		/// </summary>
 		private static readonly VersionInfo s_VersionInfo = AppServiceLocator.Instance.GetImpl<VersionInfo> ();
-		private readonly IAppFile m_IxsafenFile = AppServiceLocator.Instance.GetImpl<IAppFile> ();
+		private readonly IAppFile m_AppFile = AppServiceLocator.Instance.GetImpl<IAppFile> ();
 
 		public bool HasExceptionLog
 		{
-			get { return m_IxsafenFile.FileExists (DAO_FILE_PATH); }
+			get { return m_AppFile.FileExists (DAO_FILE_PATH); }
 		}
 		#endregion fields and properties
 
@@ -34,10 +34,10 @@ namespace Com.SellaTo.Pmvp.Model.Services.Impl
 		public virtual void LogException (Exception ex)
 		{
 			// The directory is created even when ex is null, though nothing is then written.
-			m_IxsafenFile.CreateDirectoryIfNotExists (DAO_DIR);
+			m_AppFile.CreateDirectoryIfNotExists (DAO_DIR);
 
 			if (ex != null)
-				m_IxsafenFile.FileAppendText (DAO_FILE_PATH, sw =>
+				m_AppFile.FileAppendText (DAO_FILE_PATH, sw =>
 				{
 					// Each entry is a UTC timestamp, the version line, then the full exception
 					// text, appended after earlier entries.
@@ -51,8 +51,8 @@ namespace Com.SellaTo.Pmvp.Model.Services.Impl
 
 		public void DeleteExceptionLog ()
 		{
-			if (m_IxsafenFile.FileExists (DAO_FILE_PATH))
-				m_IxsafenFile.FileDelete (DAO_FILE_PATH);
+			if (m_AppFile.FileExists (DAO_FILE_PATH))
+				m_AppFile.FileDelete (DAO_FILE_PATH);
 		}
 
 
@@ -62,7 +62,7 @@ namespace Com.SellaTo.Pmvp.Model.Services.Impl
 
 			// Returns null if the read callback never runs; behaviour with no log file depends on
 			// FileOpenRead.
-			m_IxsafenFile.FileOpenRead (DAO_FILE_PATH, s =>
+			m_AppFile.FileOpenRead (DAO_FILE_PATH, s =>
 				{
 					ret = s.ToString (Encoding.UTF8);
 				});
