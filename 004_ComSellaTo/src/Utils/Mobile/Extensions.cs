@@ -105,8 +105,7 @@ namespace Com.SellaTo.Utils.Mobile
 			{
 				// Case-sensitive; null, empty or unknown names all land in the catch and return
 				// false.
-				T resultFromParse = (T)Enum.Parse (typeof (T), s, false);
-				result = resultFromParse;
+				result = (T)Enum.Parse (typeof (T), s, false);
 				return true;
 			}
 			catch

@@ -26,7 +26,7 @@ namespace Com.SellaTo.Utils.Wp7
 					{
 						// Reading application settings throws in the designer, so a throw here
 						// means design mode; the key's value is irrelevant.
-						var foo = IsolatedStorageSettings.ApplicationSettings.Contains ("nonsense_text_abcdef");
+						IsolatedStorageSettings.ApplicationSettings.Contains ("nonsense_text_abcdef");
 						s_IsInDesignMode = false;
 					}
 					catch (Exception)

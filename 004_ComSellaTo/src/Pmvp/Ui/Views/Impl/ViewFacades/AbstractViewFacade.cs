@@ -188,7 +188,6 @@ namespace Com.SellaTo.Pmvp.Ui.Views.Impl.ViewFacades
                 // handler waits for the navigation to this view's page.
                 if (!(e.Content is TPage))
                 {
-                    myPage = null;
                     m_NavHelper.Navigated += NavHelperNavigated;
                     return;
                 }
