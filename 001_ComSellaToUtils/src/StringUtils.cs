@@ -183,8 +183,8 @@ namespace Com.SellaTo.Utils {
 			int index = a.FullName.IndexOf(start) + start.Length;
 			int end = a.FullName.IndexOf(",", index);
 			string rawstr = a.FullName.Substring(index, end - index);
-			int index2 = rawstr.LastIndexOf(".");
-			return rawstr.Substring(0, index2);
+			int lastDotIndex = rawstr.LastIndexOf(".");
+			return rawstr.Substring(0, lastDotIndex);
 		}
 
 		public static bool NotNullOrEmpty(string val) {
